@@ -33,7 +33,7 @@ namespace CoreLibrary
         }
         /// <summary>
         /// SetLogManager must be called first, because _log stays null until then. Values outside
-        /// the four enum members throw NotSupportedException.
+        /// the five levels throw NotSupportedException.
         /// </summary>
         public static void LogMessage(logLevel lvl, string message)
         {
@@ -51,6 +51,9 @@ namespace CoreLibrary
                 case logLevel.Debug:
                     _log.Debug(message);
                     break;
+                case logLevel.Warning:
+                    _log.Warn(message);
+                    break;
                 default:
                     throw new NotSupportedException();
             }
@@ -62,6 +65,11 @@ namespace CoreLibrary
         Fatal,
         Error,
         Debug,
-        Info
+        Info,
+        Warning,
+        // Other spellings of the same levels used by the callers; trace-like levels log as Debug.
+        FATAL = Fatal, ERR = Error, ERROR = Error, error = Error, eError = Error,
+        INFO = Info, info = Info, INF = Info, eInfo = Info, WARN = Warning,
+        DEBUG = Debug, debug = Debug, DEB = Debug, TRACE = Debug, Trace = Debug, eTrace = Debug, MSGDET = Debug, Verbose = Debug
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using InterfaceToMSP430Library.SerialportInteraction;
-using InterfaceToMSP430Library.HardwareNamespacePoints;
 using InterfaceToMSP430Library.ServerCommandos;
 using InterfaceToMSP430Library.USBTransmissionFormats;
 using CoreLibrary;

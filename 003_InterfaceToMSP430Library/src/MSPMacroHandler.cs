@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using CoreLibrary.NumberFormats;
-using PHYRegisterImageLibrary.Bitfields;
 using InterfaceToMSP430Library.USBTransmissionFormats;
 using InterfaceToMSP430Library.MSPAPIs;
 using PHYRegisterImageLibrary.Macros;

@@ -6,6 +6,7 @@ namespace InterfaceToMSP430Library.ServerCommandos
     internal abstract class IServerCommand
     {
         protected readonly SerialportCommunication h;
+        protected SerialportCommunication messanger => h;
         /// <summary>
         /// The event is static, so all commands share one signal. Commands must run one at a time,
         /// or one command's Set releases another's wait.

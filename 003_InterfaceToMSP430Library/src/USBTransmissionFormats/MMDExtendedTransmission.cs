@@ -26,21 +26,19 @@ namespace InterfaceToMSP430Library.USBTransmissionFormats
 
             if (possibleUSBTransmissionFormat.Contains(endOfMessageSequence))
             {
-                // Only the lengths 6 and 10 are accepted, the longer one carrying a write value.
-                if (possibleUSBTransmissionFormat.Length != 6 && possibleUSBTransmissionFormat.Length != 10)
-                    throw new ArgumentException("The " + _formatName + " Command needs to have 4 signs or 8, if a write value is included.");
+                // "MMRRRR^/" or, with a write value, "MMRRRRVVVV^/"; the PHY id is the active one.
+                if (possibleUSBTransmissionFormat.Length != 8 && possibleUSBTransmissionFormat.Length != 12)
+                    throw new ArgumentException("The " + _formatName + " Command needs to have 6 signs or 10, if a write value is included.");
 
                 string[] extractedString;
 
-                // Fields start at 0 and 3, leaving one character between PHY id and register
-                // address; the substring from 3 with length 4 needs at least 7 characters.
-                if(possibleUSBTransmissionFormat.Length == 6)
+                if(possibleUSBTransmissionFormat.Length == 8)
                     extractedString = new string[] { possibleUSBTransmissionFormat.Substring(0, 2), 
-                                                     possibleUSBTransmissionFormat.Substring(3, 4) };
+                                                     possibleUSBTransmissionFormat.Substring(2, 4) };
                 else
                     extractedString = new string[] { possibleUSBTransmissionFormat.Substring(0, 2), 
-                                                     possibleUSBTransmissionFormat.Substring(3, 4),
-                                                     possibleUSBTransmissionFormat.Substring(7, 4)};
+                                                     possibleUSBTransmissionFormat.Substring(2, 4),
+                                                     possibleUSBTransmissionFormat.Substring(6, 4)};
 
                 if (extractedString.Length == 3)
                     _writeVal = new HexVal_2Byte(extractedString[2]).HexVal;
@@ -48,7 +46,7 @@ namespace InterfaceToMSP430Library.USBTransmissionFormats
                     _writeVal = "";
                    
                 _registerAddress = new HexVal_2Byte(extractedString[1]).HexVal;
-                _activePHYID = new DeciVal_2Bit(extractedString[0]);
+                _mmd = new HexVal_1Byte(extractedString[0]).HexVal;
                 this.GenerateTransmissionMessage();
                 
                 return this;

@@ -67,9 +67,9 @@ namespace InterfaceToMSP430Library.USBTransmissionFormats
 
 
                 // For a 10-sign input the first four signs are the address and the next four the
-                // write value; the trailing two signs are dropped. A 6-sign input is passed whole
-                // to HexVal_2Byte.
-                string[] possibleReadWriteFragments = (possibleUSBTransmissionFormat.Length == 6) ? new string[] { possibleUSBTransmissionFormat } : new string[] { possibleUSBTransmissionFormat.Substring(0, 4), possibleUSBTransmissionFormat.Substring(4, 4) };
+                // write value; the trailing two signs are dropped. A 6-sign input holds the address
+                // only.
+                string[] possibleReadWriteFragments = (possibleUSBTransmissionFormat.Length == 6) ? new string[] { possibleUSBTransmissionFormat.Substring(0, 4) } : new string[] { possibleUSBTransmissionFormat.Substring(0, 4), possibleUSBTransmissionFormat.Substring(4, 4) };
 
                 //If only read value, the write value stays empty
                 _writeVal = (possibleReadWriteFragments.Length == 2) ? new HexVal_2Byte(possibleReadWriteFragments[1]).HexVal : "";
