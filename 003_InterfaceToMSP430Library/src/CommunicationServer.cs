@@ -241,6 +241,7 @@ namespace InterfaceToMSP430Library
 
         public void InvokeConnectToDevice(ComPort targetDevice, Action<bool> callback)
         {
+            _currentCOMPort = targetDevice;
             IServerCommand command = new ConnectToDeviceCommand(_connected, _messanger, targetDevice, callback);
             AddNewCommandWithPriority(command);
         }

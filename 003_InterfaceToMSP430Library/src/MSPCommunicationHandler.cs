@@ -97,15 +97,16 @@ namespace InterfaceToMSP430Library
                         Logger.LogMessage(logLevel.MSGDET, "10b) Timeoutthread gets aborted");
                     }
 
-                    Logger.LogMessage(logLevel.MSGDET, "NewMessage: " + _newMessage.ToString() + "; Success: " + success.ToString() + "; Timer status: " + _timerTask.Status.ToString());
+                    Logger.LogMessage(logLevel.MSGDET, "NewMessage: " + _newMessage.ToString() + "; Success: " + success.ToString() + "; Timer status: " + _timerTask?.Status.ToString());
 
-                    if (_callBack != null)
-                        _callBack(success, mspAnswer);
+                    // Cleared before the call, so a late duplicate cannot invoke the same callback
+                    // twice, and the callback of a message sent from within it is kept.
+                    var callBack = _callBack;
+                    _callBack = null;
+                    if (callBack != null)
+                        callBack(success, mspAnswer);
                     else
                         Logger.LogMessage(logLevel.ERR, "Message " + mspAnswer + " has been received, even when no callback was assigned");
-
-                    // Cleared so a late duplicate cannot invoke the same callback twice.
-                    _callBack = null;
 
                 }
             }
