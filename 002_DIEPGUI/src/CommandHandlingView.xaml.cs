@@ -16,6 +16,7 @@ using DIEP_GUI.ApplicationMenu;
 using InterfaceToMSP430Library;
 using InterfaceToMSP430Library.PhysicalDevices;
 using PHYRegisterImageLibrary;
+using USBTransmissionFormats = InterfaceToMSP430Library.USBTransmissionFormats;
 
 namespace DIEP_GUI
 {

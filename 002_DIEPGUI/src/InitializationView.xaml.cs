@@ -18,6 +18,11 @@ namespace DIEP_GUI
             InitializeComponent();
         }
 
+        /// <summary>
+        /// The view model declared as the resource "initVM"; WPF makes no field for a resource.
+        /// </summary>
+        internal InitializationViewModel initVM => (InitializationViewModel)Resources["initVM"];
+
         private void RetryConnection_Click(object sender, RoutedEventArgs e)
         {
             initVM.RetryConnection();

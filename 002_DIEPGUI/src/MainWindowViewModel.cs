@@ -69,6 +69,17 @@ namespace DIEP_GUI
 
             try
             {
+                // The folders the views read and, on a first start, the installation's default
+                // configuration and list of updates.
+                Directory.CreateDirectory(_recipeDirectoryPath);
+                Directory.CreateDirectory(_globalScriptsPath);
+                Directory.CreateDirectory(_deviceDescriptionFilePath);
+                foreach (string file in new[] { "DIEP_Config.xml", "ListOfUpdates.txt" })
+                {
+                    if (!File.Exists(_localAppFolder + file))
+                        File.Copy(_installationRootDirectory + file, _localAppFolder + file);
+                }
+
                 _configuration = GUIConfig.LoadInstance(_configurationFilePath);
                 // The server takes its settings from the loaded configuration, so the load must
                 // come first.

@@ -1,7 +1,6 @@
 using Microsoft.Win32;
 
 using InterfaceToMSP430Library;
-using InterfaceToMSP430Library.MSPCommandos;
 using InterfaceToMSP430Library.PhysicalDevices;
 using InterfaceToMSP430Library.USBTransmissionFormats;
 

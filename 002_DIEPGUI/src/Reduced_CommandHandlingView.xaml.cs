@@ -6,7 +6,6 @@ using System.Windows.Controls.DataVisualization.Charting;
 using System.Windows.Media;
 using InterfaceToMSP430Library;
 using InterfaceToMSP430Library.PhysicalDevices;
-using InterfaceToMSP430Library.Commandos;
 using InterfaceToMSP430Library.USBTransmissionFormats;
 using CoreLibrary;
 using CoreLibrary.NumberFormats;

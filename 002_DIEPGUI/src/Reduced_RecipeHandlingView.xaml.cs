@@ -1,9 +1,6 @@
 using CoreLibrary;
 using CoreLibrary.NumberFormats;
 using InterfaceToMSP430Library;
-using InterfaceToMSP430Library.EventServerHandling;
-using InterfaceToMSP430Library.EventServerHandling.USB;
-using InterfaceToMSP430Library.EventServerHandling.USB.OutgoingMessages;
 using InterfaceToMSP430Library.PhysicalDevices;
 using InterfaceToMSP430Library.USBTransmissionFormats;
 using System;
@@ -19,7 +16,6 @@ using DIEP_GUI;
 using SerializableMSPCommandoLibrary;
 using Microsoft.Win32;
 using DIEP_GUI.ApplicationMenu;
-using DIEP_GUI.ConfigurePHYs.CableTestClasses;
 using System.Windows.Markup;
 
 namespace DIEP_GUI

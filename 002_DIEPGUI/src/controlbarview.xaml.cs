@@ -245,6 +245,7 @@ namespace DIEP_GUI
 
                     //save changed USBsettings
                     _controlbarVM._currentCUIConfig.SaveConfig();
+                    HandOnUSBSettings();
 
                     }
                     else
@@ -390,6 +391,7 @@ namespace DIEP_GUI
                 }
             }
 
+            HandOnUSBSettings();
             SuccessLEDControle();
         }
         catch (Exception ex)
@@ -397,6 +399,21 @@ namespace DIEP_GUI
             Logger.LogMessage(logLevel.Error, "Error while changing the USB-Settings back to default: " + ex.Message);
             ErrorLEDControle();
         }
+    }
+
+    /// <summary>
+    /// Hands the shared serial settings on to the connection, which reopens an open port with
+    /// them; the LED tells whether that worked.
+    /// </summary>
+    private void HandOnUSBSettings()
+    {
+        InterfaceToMSP430Library.CommunicationServer.GetServerInstance().InvokeChangeUSBSettings(USBSettings.GetInstance(), success =>
+        {
+            if (success)
+                SuccessLEDControle();
+            else
+                ErrorLEDControle();
+        });
     }
     private void BackToPHYChoice_Click(object sender, RoutedEventArgs e)
     {

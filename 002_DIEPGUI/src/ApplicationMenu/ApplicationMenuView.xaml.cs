@@ -42,7 +42,7 @@ namespace DIEP_GUI.ApplicationMenu
         {
             _activeGlobalScript = selectedPHY.ActiveGlobalScript;
 
-            CommunicationServer.GetServerInstance();
+            _comServer = CommunicationServer.GetServerInstance();
             // These static properties are set before SetTabContent creates the child views, so
             // those views can read the chosen device and PHY.
             ApplicationMenuViewModel.SelectedMSPDev = chosenMSPDev;
@@ -65,9 +65,11 @@ namespace DIEP_GUI.ApplicationMenu
                 // that must be disabled while polling runs.
                 Binding disableInRunningMode = new Binding("EnableAllTabs");
 
+                CommandHandlingView commandView = new CommandHandlingView();
+                commandView.ErrorOccurred += ReportError;
                 TabItem commandTab = new TabItem
                 {
-                    Content = new CommandHandlingView(),
+                    Content = commandView,
                     Header = "Register access",
                 };
                 commandTab.SetBinding(IsEnabledProperty, disableInRunningMode);
@@ -84,9 +86,11 @@ namespace DIEP_GUI.ApplicationMenu
                 recipeTab.SetBinding(IsEnabledProperty, disableInRunningMode);
                 TC_ApplicationMenu.Items.Add(recipeTab);
 
+                RegisterDumpView registerDumpView = new RegisterDumpView();
+                registerDumpView.ErrorOccurred += ReportError;
                 TabItem registerDumpTab = new TabItem
                 {
-                    Content = new RegisterDumpView(),
+                    Content = registerDumpView,
                     Header = "Register dump",
                     IsEnabled = _applicationMenu.EnableAllTabs
                 };
@@ -150,9 +154,11 @@ namespace DIEP_GUI.ApplicationMenu
                     Header = "Script Handling"
                 });
 
+                Reduced_CommandHandlingView reducedCommandView = new Reduced_CommandHandlingView();
+                reducedCommandView.ErrorOccurred += ReportError;
                 TC_ApplicationMenu.Items.Add(new TabItem
                 {
-                    Content = new Reduced_CommandHandlingView(),
+                    Content = reducedCommandView,
                     Header = "Register access"
                 });
             }
@@ -263,6 +269,14 @@ namespace DIEP_GUI.ApplicationMenu
             }
         }
 
+        /// <summary>
+        /// The tabs' error reports go to the same feedback as a failed macro.
+        /// </summary>
+        private void ReportError()
+        {
+            MacroExecutionFailed?.Invoke();
+        }
+
         private void PollingIsRunning()
         {
             // Tabs bound to EnableAllTabs are disabled while polling runs.
@@ -277,7 +291,7 @@ namespace DIEP_GUI.ApplicationMenu
 
         private void TabControl_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            _ = (TabItem)sender;
+            _ = (TabControl)sender;
         }
     }
 }
