@@ -204,19 +204,20 @@ namespace Tests
             Start(EvalBoard("COM5", "011F0010=0005"));
             var device = Connect("COM5");
             var received = "";
+            var gate = new object();
             _server.InvokeRegisterPolling(phy1.DeciVal, 100, new List<HexVal_2Byte> { new HexVal_2Byte("0010"), new HexVal_2Byte("0011") },
                 new List<HexVal_1Byte> { new HexVal_1Byte("1F"), new HexVal_1Byte("1F") },
                 new List<string> { Message(device, "1F", "0011", "ABCD").TransmissionMessage },
-                chunk => { lock (_boards) received += chunk; });
-            Wait.Until(() => { lock (_boards) return received.Split('\n').Length > 4; });
-            lock (_boards) Assert.All(received.Split('\n').SkipLast(1), line => Assert.Equal("0005 ABCD", line));
+                chunk => { lock (gate) received += chunk; });
+            Wait.Until(() => { lock (gate) return received.Split('\n').Length > 4; });
+            lock (gate) Assert.All(received.Split('\n').SkipLast(1), line => Assert.Equal("0005 ABCD", line));
 
             _server.EndPolling();
             Thread.Sleep(1000);
             string stopped;
-            lock (_boards) stopped = received;
+            lock (gate) stopped = received;
             Thread.Sleep(1000);
-            lock (_boards) Assert.Equal(stopped, received);
+            lock (gate) Assert.Equal(stopped, received);
             Assert.Equal("ABCD", Send(Message(device, "1F", "0011")));
         }
 

@@ -110,19 +110,8 @@ namespace DIEP_GUI.RegisterDump
         /// </summary>
         public void ExecuteRecipe()
         {
-            List<RecipeFormatCommand> commands = new List<RecipeFormatCommand>(_recipe.RecipeFormatCommands);
-            _communicationServer.InvokeSendMessages(commands.ConvertAll(command => command.Command), (success, answers) =>
-            {
-                if (!success)
-                {
-                    DumpContent += "Executing the recipe failed.\n";
-                    return;
-                }
-                string dump = "";
-                for (int i = 0; i < commands.Count; i++)
-                    dump += commands[i].SerializeAbleMessage + " -> " + answers[i] + "\n";
-                DumpContent += dump;
-            });
+            List<RecipeFormatCommand> commands = _recipe.RecipeFormatCommands;
+            SendAndAppendToDump(commands.ConvertAll(command => command.Command), commands.ConvertAll(command => command.SerializeAbleMessage + " -> "), "Executing the recipe failed.\n");
         }
 
         /// <summary>
@@ -131,17 +120,27 @@ namespace DIEP_GUI.RegisterDump
         /// </summary>
         public void ExecuteCompleteRegisterDump()
         {
-            List<Register> registers = new List<Register>(ActivePRI.Registers);
-            _communicationServer.InvokeSendMessages(registers.ConvertAll(register => ReadCommand(register.MMDValueInHexValFormat, register.RegisterFormat)), (success, answers) =>
+            List<Register> registers = ActivePRI.Registers;
+            SendAndAppendToDump(registers.ConvertAll(register => ReadCommand(register.MMDValueInHexValFormat, register.RegisterFormat)),
+                registers.ConvertAll(register => register.MMDValueInHexValFormat.HexVal + " " + register.RegisterFormat.HexVal + " " + register.Acronym + ": "),
+                "The register dump failed.\n");
+        }
+
+        /// <summary>
+        /// Sends the messages in one request and appends a line per answer, behind its line start.
+        /// </summary>
+        private void SendAndAppendToDump(List<USBTransmissionFormat> messages, List<string> lineStarts, string failure)
+        {
+            _communicationServer.InvokeSendMessages(messages, (success, answers) =>
             {
                 if (!success)
                 {
-                    DumpContent += "The register dump failed.\n";
+                    DumpContent += failure;
                     return;
                 }
                 string dump = "";
-                for (int i = 0; i < registers.Count; i++)
-                    dump += registers[i].MMDValueInHexValFormat.HexVal + " " + registers[i].RegisterFormat.HexVal + " " + registers[i].Acronym + ": " + answers[i] + "\n";
+                for (int i = 0; i < lineStarts.Count; i++)
+                    dump += lineStarts[i] + answers[i] + "\n";
                 DumpContent += dump;
             });
         }
