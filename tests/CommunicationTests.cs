@@ -145,6 +145,21 @@ namespace Tests
         }
 
         [Fact]
+        public void CloseFollowedAtOnceByConnectReachesTheOtherBoard()
+        {
+            Start(EvalBoard("COM5", "011F0010=0005"));
+            Start(EvalBoard("COM6", "011F0010=0006"));
+            var boards = new[] { Identify("COM6"), Connect("COM5") };
+            // The close may still be queued when the connect comes: it must run first either way.
+            for (int step = 0; step < 4; step++)
+            {
+                _server.InvokeCloseDeviceConnection();
+                Assert.True(Wait.For<bool>(done => _server.InvokeConnectToDevice(boards[step % 2].ComPort, done.SetResult)));
+                Assert.Equal(step % 2 == 0 ? "0006" : "0005", Send(Message(boards[step % 2], "1F", "0010")));
+            }
+        }
+
+        [Fact]
         public void BoardThatDoesNotAnswerGivesTimeout()
         {
             Start(new BoardProcess("COM7", "sleep 60"));

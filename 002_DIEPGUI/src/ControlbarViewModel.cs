@@ -240,6 +240,8 @@ namespace DIEP_GUI
                     DDFName = "Active DDF: none selected";
                     System.Windows.Forms.MessageBox.Show("The chosen PHY has no corresponding register image file.\nTherefore most of the features of this tool will be deactivated.");
                     Logger.LogMessage(logLevel.Trace, "The chosen PHY has no corresponding register image file. Entering reduced ExecutionOverview.");
+                    if (ActiveView.GetType() == typeof(ManualConnectionView))//no PHY choice to go back to
+                        EnableBackToPHYChoice = false;
                     // true selects the reduced menu. No macro result events are subscribed here,
                     // and the PHY settings and reset buttons stay hidden.
                     var applicationMenu = new ApplicationMenuView(chosenMSPDev, _activePHY, true);

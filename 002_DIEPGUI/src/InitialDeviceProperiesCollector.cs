@@ -62,8 +62,8 @@ namespace DIEP_GUI
             foreach (MSPDevice dev in _availableMSPDevices)
             {
                 // The connect call returns before the connection is made; WaitOne blocks until
-                // DeviceConnected sets the gate. The gate is never reset here, so after the first
-                // set later waits pass at once.
+                // DeviceConnected sets the gate.
+                _mre.Reset();
                 _communicationServer.InvokeConnectToDevice(dev.ComPort, DeviceConnected);
                 // DeviceConnected sets the gate whether or not the connection succeeded, so the
                 // scan goes on after a failed connect.

@@ -139,8 +139,8 @@ namespace InterfaceToMSP430Library
         }
 
         /// <summary>
-        /// Drops every pending command and leaves only this one, so connect, disconnect and
-        /// settings changes are not delayed behind stale sends.
+        /// Drops every pending command but a close, so connect, disconnect and settings changes
+        /// are not delayed behind stale sends; a pending close still runs before this one.
         /// </summary>
         private void AddNewCommandWithPriority(IServerCommand newCommand)
         {
@@ -148,7 +148,7 @@ namespace InterfaceToMSP430Library
             {
                 try
                 {
-                    _commandList.Clear();
+                    _commandList.RemoveAll(command => !(command is CloseConnectionCommand));
                     _commandList.Add(newCommand);
                     if (_waiting)
                     {
