@@ -77,6 +77,10 @@ namespace Tests
 
             recipe.ChangeUSBTransmissionFormat(1, new SimpleTransmission(new DeciVal_2Bit(1), new HexVal_2Byte("10"), new HexVal_2Byte("5")));
             Assert.Equal("0100100005=/", recipe.RecipeFormatCommands[1].Command.TransmissionMessage);
+            Assert.Equal("00100005=/|", recipe.RecipeFormatCommands[1].SerializeAbleMessage);
+            // What SaveRecipe writes, loaded back.
+            var saved = LoadRecipe(recipe.RecipeFormatCommands.ConvertAll(c => c.SerializeAbleMessage).ToArray());
+            Assert.Equal("0100100005=/", saved.RecipeFormatCommands[1].Command.TransmissionMessage);
 
             recipe.AddNewRecipeCommand(new MMDExtendedTransmission(new DeciVal_2Bit(1), new HexVal_1Byte("1F"), new HexVal_2Byte("11")), "1F 0011", "added");
             Assert.Equal("1F 0011|added", recipe.RecipeFormatCommands[2].SerializeAbleMessage);

@@ -242,9 +242,10 @@ namespace DIEP_GUI
                     Logger.LogMessage(logLevel.Trace, "The chosen PHY has no corresponding register image file. Entering reduced ExecutionOverview.");
                     if (ActiveView.GetType() == typeof(ManualConnectionView))//no PHY choice to go back to
                         EnableBackToPHYChoice = false;
-                    // true selects the reduced menu. No macro result events are subscribed here,
-                    // and the PHY settings and reset buttons stay hidden.
+                    // true selects the reduced menu. Only its tabs' errors are reported here, and
+                    // the PHY settings and reset buttons stay hidden.
                     var applicationMenu = new ApplicationMenuView(chosenMSPDev, _activePHY, true);
+                    applicationMenu.MacroExecutionFailed += ErrorOccurred;
                     ActiveView = applicationMenu;
                 }
             }

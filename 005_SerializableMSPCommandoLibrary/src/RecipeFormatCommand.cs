@@ -27,12 +27,11 @@ namespace SerializableMSPCommandoLibrary
         public USBTransmissionFormat Command
         {
             get => _command;
-            // Setting Command does not update CommandWithoutPHYID, so the saved text still shows
-            // the previous command string.
+            // The saved text is the new message without its two-digit PHY id, as LoadRecipe parses it.
             internal set
             {
-                 
                 _command = value;
+                _commandWithoutPHYID = value.TransmissionMessage.Substring(2);
                 GenerateSerializableMessage();
             }
         }

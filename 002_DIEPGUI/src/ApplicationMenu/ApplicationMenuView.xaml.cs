@@ -148,9 +148,11 @@ namespace DIEP_GUI.ApplicationMenu
             }
             else
             {
+                Reduced_RecipeHandlingView reducedRecipeView = new Reduced_RecipeHandlingView();
+                reducedRecipeView.ErrorOccurred += ReportError;
                 TC_ApplicationMenu.Items.Add(new TabItem
                 {
-                    Content = new Reduced_RecipeHandlingView(),
+                    Content = reducedRecipeView,
                     Header = "Script Handling"
                 });
 
