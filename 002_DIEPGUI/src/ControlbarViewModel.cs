@@ -197,7 +197,7 @@ namespace DIEP_GUI
                 ConnectedCOM = "Connected with COM Port: " + chosenMSPDev.ComPort.PortName;
                 ConnectedPHY = "PHY type: " + _activePHY.PhyType;
                 EnableBackToManualConnect = true;
-                EnableBackToPHYChoice = true; //may gets disabled when using manual connection
+                EnableBackToPHYChoice = ActiveView.GetType() != typeof(ManualConnectionView); //disabled when using manual connection: no PHY choice to go back to
 
                 // The connection result arrives in ConnectionSucceded, which either starts signal
                 // quality polling or calls ErrorOccurred.
@@ -206,13 +206,11 @@ namespace DIEP_GUI
                 if (_activePHY.ActivePRI != null)//if a PRIFile has been found, start with the regular menu
                 {
                     // This must be checked before ActiveView is replaced below, since it is how
-                    // the manual connection path is recognized. On that path, returning to the PHY
-                    // choice is also disabled.
+                    // the manual connection path is recognized.
                     if (ActiveView.GetType() == typeof(ManualConnectionView))//in case user used Manual Connection - get needed additional information
                     {
                         var initPropertyCollector = new InitialDeviceProperiesCollector(_foundDevices, MainWindowViewModel._deviceDescriptionFilePath, MainWindowViewModel._globalScriptsPath);
                         initPropertyCollector.LoadDDFMacros(chosenMSPDev, _activePHY);
-                        EnableBackToPHYChoice = false;
                     }
 
                     PHYSettingsVisibility = true;
@@ -240,8 +238,6 @@ namespace DIEP_GUI
                     DDFName = "Active DDF: none selected";
                     System.Windows.Forms.MessageBox.Show("The chosen PHY has no corresponding register image file.\nTherefore most of the features of this tool will be deactivated.");
                     Logger.LogMessage(logLevel.Trace, "The chosen PHY has no corresponding register image file. Entering reduced ExecutionOverview.");
-                    if (ActiveView.GetType() == typeof(ManualConnectionView))//no PHY choice to go back to
-                        EnableBackToPHYChoice = false;
                     // true selects the reduced menu. Only its tabs' errors are reported here, and
                     // the PHY settings and reset buttons stay hidden.
                     var applicationMenu = new ApplicationMenuView(chosenMSPDev, _activePHY, true);
