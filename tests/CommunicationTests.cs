@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -91,6 +92,18 @@ namespace Tests
             using (EvalBoard())
             using (BoardProcess.Board("COM6", "OldBoard", "2.4", "1/DP83TG720/4"))
             {
+                // The board writes its version with a dot, also where a comma is the decimal separator.
+                var culture = CultureInfo.DefaultThreadCurrentCulture;
+                CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+                try
+                {
+                    Assert.Null(Wait.For<MSPDevice>(done => _server.InvokeInitializationMessage(new ComPort("COM6", ""), (success, text, device) => done.SetResult(device))));
+                    Assert.Single(Wait.For<List<MSPDevice>>(done => _server.InvokeGetAllMSPDevices((s, d, f) => done.SetResult(d), false)));
+                }
+                finally
+                {
+                    CultureInfo.DefaultThreadCurrentCulture = culture;
+                }
                 foreach (var allowAllManufacturer in new[] { false, true })
                 {
                     var (success, devices, feedback) = Wait.For<(bool, List<MSPDevice>, string)>(done =>
@@ -167,6 +180,9 @@ namespace Tests
             var message = MSPAPIFactory.CreateMinimumMSPAPI().GiveSupportedUSBTransmissionFormat(phy1, new HexVal_1Byte("1F"), new HexVal_2Byte("0010"));
             Assert.Equal("Timeout", Send(message));
             Assert.Equal(new[] { "Timeout", "Timeout" }, Send(new List<USBTransmissionFormat> { message, message }));
+            var image = PHYRegisterImageFactory.LoadRegisterImage(RegisterImageTests.DataPath("PRI_Test.xml"));
+            var loopOn = new MSPMacroHandler(MSPAPIFactory.CreateMinimumMSPAPI(), phy1).GetWriteMacroDelegate(image.Metadata.WriteMacros[0]);
+            Assert.False(Wait.For<bool>(done => loopOn(_server, (success, answers) => done.SetResult(success))));
         }
 
         [Fact]
@@ -216,10 +232,13 @@ namespace Tests
         [Fact]
         public void PollingSendsLinesUntilEnded()
         {
+            var image = PHYRegisterImageFactory.LoadRegisterImage(RegisterImageTests.DataPath("PRI_Test.xml"));
             Start(EvalBoard("COM5", "011F0010=0005"));
             var device = Connect("COM5");
             var received = "";
             var gate = new object();
+            var routineRuns = 0;
+            _server.SetRoutine(new MSPMacroHandler(device.Api, phy1).GetReadMacroDelegate(image.Metadata.ReadMacros[0]), (success, text) => Interlocked.Increment(ref routineRuns));
             _server.InvokeRegisterPolling(phy1.DeciVal, 100, new List<HexVal_2Byte> { new HexVal_2Byte("0010"), new HexVal_2Byte("0011") },
                 new List<HexVal_1Byte> { new HexVal_1Byte("1F"), new HexVal_1Byte("1F") },
                 new List<string> { Message(device, "1F", "0011", "ABCD").TransmissionMessage },
@@ -233,6 +252,9 @@ namespace Tests
             lock (gate) stopped = received;
             Thread.Sleep(1000);
             lock (gate) Assert.Equal(stopped, received);
+            // The routine resumes after polling without another command to wake the server.
+            var runs = Volatile.Read(ref routineRuns);
+            Wait.Until(() => Volatile.Read(ref routineRuns) > runs + 2);
             Assert.Equal("ABCD", Send(Message(device, "1F", "0011")));
         }
 

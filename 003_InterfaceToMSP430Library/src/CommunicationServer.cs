@@ -197,7 +197,7 @@ namespace InterfaceToMSP430Library
         /// </summary>
         private void ExecuteRoutine()
         {
-            _routine(this, _routineCallback);
+            _routine?.Invoke(this, _routineCallback);
             Thread.Sleep(_routineInterval);
         }
 
@@ -308,11 +308,11 @@ namespace InterfaceToMSP430Library
         public void EndPolling()
         {
             IServerCommand endPoll = new EndPollRequestCommand(_messanger);
-            AddNewCommand(endPoll);
+            // The flag is cleared and any stale signal dropped before queueing, so the wake from
+            // AddNewCommand runs the stop command outside polling mode and the routine resumes.
             _pollingIsActive = false;
-            // Reset drops any pending signal so a stale wake does not run an extra command after
-            // polling stops.
             synchBlock.Reset();
+            AddNewCommand(endPoll);
         }
     }
     /// <summary>

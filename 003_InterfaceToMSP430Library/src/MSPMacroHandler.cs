@@ -170,9 +170,9 @@ namespace InterfaceToMSP430Library
             }
             else
             {
-                // Thrown on the server thread inside the response callback, not handed to the
-                // caller's callback.
-                throw new ArgumentException("While executing a macro a timeout occured");
+                // A failed or timed out read of the current values is handed to the caller's
+                // callback, without writing.
+                _writeMacroCallBack(false, returnValue);
             }
         }
     }

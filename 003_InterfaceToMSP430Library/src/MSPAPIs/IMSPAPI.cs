@@ -119,9 +119,9 @@ namespace InterfaceToMSP430Library.MSPAPIs
 
 
         /// <summary>
-        /// Resets all results per call, so an instance can parse a new answer. The out message is
-        /// captured before parsing, so it is always empty. Missing-attribute notes only go to the
-        /// protected error field and never fail the call.
+        /// Resets all results per call, so an instance can parse a new answer. The out message
+        /// names why the PHYs could not be read. Missing-attribute notes only go to the protected
+        /// error field and never fail the call.
         /// </summary>
         internal bool CollectMSPDeviceProperties(string[] mspMessage, out string errorMessage)
         {
@@ -133,6 +133,7 @@ namespace InterfaceToMSP430Library.MSPAPIs
             ExtractMSPDeviceAttributes(mspMessage);
             if (!ExtractPHYs(mspMessage))
             {
+                errorMessage = _errorMessage;
                 return false;
             }
             return true;

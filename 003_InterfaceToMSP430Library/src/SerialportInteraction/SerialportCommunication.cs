@@ -200,7 +200,9 @@ namespace InterfaceToMSP430Library.SerialportInteraction
 
                 _serialPort.PortName = _currentComPort;
 
-                // The handler is attached before Open so no early bytes are missed.
+                // The handler is attached before Open so no early bytes are missed; one left from a
+                // failed Open is removed first.
+                _serialPort.DataReceived -= new System.IO.Ports.SerialDataReceivedEventHandler(PublishSerialportResponse);
                 _serialPort.DataReceived += new System.IO.Ports.SerialDataReceivedEventHandler(PublishSerialportResponse);
                 CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.TRACE, "Serialport callback is logged.");
 

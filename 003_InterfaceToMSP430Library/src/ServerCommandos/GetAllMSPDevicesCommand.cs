@@ -56,13 +56,14 @@ namespace InterfaceToMSP430Library.ServerCommandos
                     CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.eInfo, "The Device on COM port " + _currentCOMPort.PortName + " did not answer.");
                 }
 
-                // Releases the WaitOne in Execute after any answer or timeout. If IdentifyMSP
-                // throws first, the catch below does not signal, and Execute stays blocked.
+                // Releases the WaitOne in Execute after any answer or timeout; the catch below
+                // releases it too when IdentifyMSP throws.
                 synchBlock.Set();
             }
             catch (Exception e)
             {
                 CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.eError, "While analysing the response: " + message + " of COM port: " + _currentCOMPort.PortName + ", this error occured: " + e.Message);
+                synchBlock.Set();
             }
         }
 
@@ -102,10 +103,6 @@ namespace InterfaceToMSP430Library.ServerCommandos
                 }
 
                 ExtractMSPInformation(seperatedMSPMessageFirstLine, mspMessages);
-                // This is a second Set after the one in HandleMSPResponse. An AutoResetEvent stays
-                // signalled while nobody waits, and the Reset at the start of the next port clears
-                // it.
-                synchBlock.Set();
             }
             else
             {
@@ -162,8 +159,8 @@ namespace InterfaceToMSP430Library.ServerCommandos
         }
 
         /// <summary>
-        /// Returns the first SoftwareRevision entry that has content, parsed with the current
-        /// culture. A topic line without content is skipped, and an unparsable value ends the
+        /// Returns the first SoftwareRevision entry that has content, parsed with a dot as decimal
+        /// separator whatever the culture. A topic line without content is skipped, and an unparsable value ends the
         /// search with an error.
         /// </summary>
         private double? FindSoftwareVersionInMSPAnswer(string[] mspAnswer, out string errorMessage)
@@ -177,7 +174,7 @@ namespace InterfaceToMSP430Library.ServerCommandos
                     {
                         if (answers.Length == 1) continue;
                         double softwareRev;
-                        if (!double.TryParse(answers[1], out softwareRev))
+                        if (!double.TryParse(answers[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out softwareRev))
                         {
                             errorMessage = "The found Software Revision inside the line:" + "\ns " + unit + "\n" + " does not contain a string that can be converted to a double";
                             return null;

@@ -156,9 +156,8 @@ namespace InterfaceToMSP430Library.ServerCommandos
                     {
                         if (unit.Length != 1)
                         {
-                            // Parsing uses the current culture, so the decimal separator must
-                            // match it.
-                            if (!double.TryParse(unit[1], out double softwareVersion))
+                            // The board writes a dot as decimal separator, whatever the culture.
+                            if (!double.TryParse(unit[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double softwareVersion))
                             {
                                 errorMessage = "The found Software Revision inside the line:\ns " + item + "\n does not contain a string that can be converted to a double";
                                 return null;
