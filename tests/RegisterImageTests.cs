@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using CoreLibrary.NumberFormats;
 using PHYRegisterImageLibrary;
+using PHYRegisterImageLibrary.Macros;
 using Xunit;
 
 namespace Tests
@@ -61,6 +63,8 @@ namespace Tests
         [InlineData("The resetvalue has more bits then the bitfield", "<ResetValue>00</ResetValue>", "<ResetValue>000</ResetValue>")]
         [InlineData("has not the same length as the sum of bitfields", "<d5p1:Key>01</d5p1:Key>", "<d5p1:Key>011</d5p1:Key>")]
         [InlineData("MMD detected which is not listed", "<d3p1:SerializedMMD>1F</d3p1:SerializedMMD>", "<d3p1:SerializedMMD>0A</d3p1:SerializedMMD>")]
+        [InlineData("The value has an invalid length", "<d3p1:SerializedMMD>1F<", "<d3p1:SerializedMMD>1F1<")]
+        [InlineData("has not the same length as the bitfield", "<ReadMacros ", "<Unused ", "</ReadMacros>", "</Unused>", "<d3p1:WriteValue>11<", "<d3p1:WriteValue>111<")]
         public void InvalidRegisterImageIsReported(string report, params string[] replacements)
         {
             var path = ChangedCopy("PRI_Test.xml", replacements);
@@ -82,6 +86,10 @@ namespace Tests
             var ex = Assert.Throws<ArgumentException>(() => GlobalScript.LoadGlobalScript(path, "Broken"));
             Assert.Contains("The names Loop and Link do not match", ex.Message);
             File.Delete(path);
+
+            var macro = new WriteMacro("Loop_on");
+            Assert.Throws<ArgumentException>(() => macro.SetMacroExecutions(new List<WriteMacroExecutable> { new WriteMacroExecutable("0x0010", "1F", "3-2", "111") }));
+            Assert.Null(macro.MacroExecutions);
         }
     }
 }

@@ -153,11 +153,10 @@ namespace PHYRegisterImageLibrary
         {
             bool valid = true;
 
-            // When there are no read macros, write macros are not checked either. This also wipes
-            // the report text written earlier by CheckBuisnessLogic.
-            if (_readMacros != null)
+            // Read and write macros are each checked when present; the report text written earlier
+            // by CheckBuisnessLogic is kept.
+            if (_readMacros != null || _writeMacros != null)
             {
-                invalidFormat = "";
                 if (_readMacros != null )
                 {
                     foreach (var readmacro in _readMacros)

@@ -96,13 +96,13 @@ namespace PHYRegisterImageLibrary
         }
 
         /// <summary>
-        /// Requires sorted, non-empty bitfields; an empty list throws here. Example: 15-8, 7-1, 0
+        /// Requires sorted bitfields; an empty list does not start with 15. Example: 15-8, 7-1, 0
         /// passes, while 15-8, 6-0 reports a gap.
         /// </summary>
         private bool CheckBitfieldlistCompletness()
         {
             int previousMsb;
-            if (this.Bitfields[0].Msb == 15)
+            if (this.Bitfields.Count > 0 && this.Bitfields[0].Msb == 15)
             {
                 previousMsb = this.Bitfields[0].Lsb;
             }

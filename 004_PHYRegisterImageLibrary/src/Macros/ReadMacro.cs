@@ -52,9 +52,9 @@ namespace PHYRegisterImageLibrary.Macros
             int amountOfTargetBitfields = 0;
             // Bit widths of all steps are summed, so each status key must be as long as the
             // combined bitfields, e.g. 3 and 5 bits need 8-character keys. A step that fails
-            // parsing leaves TargetBitfield unset here.
-            _macroExecutions.ForEach(executable => {success &= executable.CheckBuisnessLogic(); 
-                                                    amountOfTargetBitfields += executable.TargetBitfield.BitAmount;});
+            // its check adds its own error instead of a width.
+            _macroExecutions.ForEach(executable => {if (!executable.CheckBuisnessLogic()) { success = false; _invalidFormat += executable.FormatError; }
+                                                    else amountOfTargetBitfields += executable.TargetBitfield.BitAmount;});
 
             // Null is checked again because the empty-enumeration error above does not stop the
             // method.
@@ -74,8 +74,7 @@ namespace PHYRegisterImageLibrary.Macros
         }
 
         /// <summary>
-        /// Stores both arguments before validating, so on failure the macro keeps the rejected
-        /// lists.
+        /// Stores both arguments before validating; on failure the steps are dropped again.
         /// </summary>
         public void SetReadMacros(List<ReadMacroExecutable> readMacroExecutions, Dictionary<String,String> statusEnumeration)
         {
@@ -84,7 +83,7 @@ namespace PHYRegisterImageLibrary.Macros
             
             if (!CheckBuisnessLogic())
             {
-                readMacroExecutions = null;
+                _macroExecutions = null;
                 throw new ArgumentException(_invalidFormat);
             }
         }

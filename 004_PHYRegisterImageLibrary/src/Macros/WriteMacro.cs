@@ -25,7 +25,7 @@ namespace PHYRegisterImageLibrary.Macros
             _macroExecutions = executions;
             if (!CheckBuisnessLogic())
             {
-                executions = null;
+                _macroExecutions = null;
                 throw new ArgumentException(_invalidFormat);
             }
         }
