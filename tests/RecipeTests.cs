@@ -73,6 +73,7 @@ namespace Tests
 
             recipe.RemoveRecipeCommand(1);
             recipe.ChangeAnnotation(0, "extended read");
+            Assert.Throws<ArgumentException>(() => recipe.ChangeAnnotation(1, "a|b"));
             Assert.Equal(new[] { "0003*/|extended read", "1F 0010 0005|" }, recipe.RecipeFormatCommands.ConvertAll(c => c.SerializeAbleMessage));
 
             recipe.ChangeUSBTransmissionFormat(1, new SimpleTransmission(new DeciVal_2Bit(1), new HexVal_2Byte("10"), new HexVal_2Byte("5")));

@@ -43,10 +43,9 @@ namespace SerializableMSPCommandoLibrary
         /// </summary>
         public void SaveRecipe()
         {
-            _fileHandler.SaveRecipe(_recipeFormatCommands);
-            // The flag is cleared even when the user cancels the dialog, because the handler's
-            // return value is ignored here.
-            _unsavedChanges = false;
+            // The flag is cleared only when the file was written, not when the dialog is cancelled.
+            if (_fileHandler.SaveRecipe(_recipeFormatCommands))
+                _unsavedChanges = false;
         }
 
         /// <summary>

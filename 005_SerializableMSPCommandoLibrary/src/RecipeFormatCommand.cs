@@ -40,6 +40,9 @@ namespace SerializableMSPCommandoLibrary
             get => _annotation;
             internal set
             {
+                // A delimiter in the note would make the saved line unloadable.
+                if (value.Contains(_delimitter))
+                    throw new ArgumentException(string.Format("The annotation may not contain \"{0}\".", _delimitter));
                 _annotation = value;
                 GenerateSerializableMessage();
             }
@@ -144,7 +147,7 @@ namespace SerializableMSPCommandoLibrary
             // components.
             commandComponents = commandComponents.Where(val => val != "").ToArray();
             // Only two or three components are valid: ID and address, plus optional data.
-            if (commandComponents.Length > 3 || commandComponents.Length == 1)
+            if (commandComponents.Length > 3 || commandComponents.Length < 2)
             {
                 throw new ArgumentException("The command " + commandAsString + " has an invalid amount of components. In the guidelines are Examples noted.");
             }

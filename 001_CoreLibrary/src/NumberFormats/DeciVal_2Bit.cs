@@ -87,13 +87,11 @@ namespace CoreLibrary.NumberFormats
             return obj1._deciVal != obj2._deciVal;
         }
         /// <summary>
-        /// Casts directly, so comparison goes through the stored strings of two DeciVal_2Bit
-        /// instances.
+        /// Compares the stored strings of two DeciVal_2Bit instances; anything else is unequal.
         /// </summary>
         public override bool Equals(object obj)
         {
-            var other = (DeciVal_2Bit)obj;
-            return _deciVal == other._deciVal;
+            return obj is DeciVal_2Bit other && _deciVal == other._deciVal;
         }
 
         public override int GetHashCode()
