@@ -267,6 +267,9 @@ namespace DIEP_GUI
             MSPMacroHandler mspMacroHandler;
             // Dereferenced before the null checks below, so a PRI without metadata throws here.
             PHYRegisterImageMetadata metaData = phy.ActivePRI.Metadata;
+            // Macros of a previously active PRI do not stay when this one lacks them.
+            phy.SetAsMaster = phy.SetAsSlave = phy.HWReset = phy.SWReset = phy.SWRestart = null;
+            phy.GetMasterSlaveStatus = phy.GetAutonomousManagedState = phy.GetSignalQualityIndex = phy.GetMACMode = null;
             if (metaData.WriteMacros != null)
             {
                 // Replaced on every load so MAC modes from a previously active PRI do not stay.

@@ -183,8 +183,8 @@ namespace DIEP_GUI
 
         /// <summary>
         /// Sends every command of the active recipe in one batch; the answer arrives later through
-        /// MSPAnswerReceived, not on return. If building or sending throws, the log line reads the
-        /// first command, so an empty recipe throws again inside this catch.
+        /// MSPAnswerReceived, not on return. If building or sending throws, no answer will come, so
+        /// a running start-up chain ends here.
         /// </summary>
         private void ExecuteActiveRecipe()
         {
@@ -199,7 +199,8 @@ namespace DIEP_GUI
             }
             catch (Exception e)
             {
-                Logger.LogMessage(logLevel.ERR, "While executing a recipe and sending the message " + _activeRecipe.RecipeFormatCommands[0].Command.TransmissionMessage +
+                _initializeRecipePointer = null;
+                Logger.LogMessage(logLevel.ERR, "While executing a recipe and sending the message " + _activeRecipe.RecipeFormatCommands.FirstOrDefault()?.Command.TransmissionMessage +
                     " and error occured " + e.Message);
 
                 LB_WriteValueError.Dispatcher.BeginInvoke(new Action(() =>
@@ -247,8 +248,8 @@ namespace DIEP_GUI
 
         /// <summary>
         /// Loads the start-up recipe at the current pointer into the shared _activeRecipe and sends
-        /// it; this replaces whatever recipe was being edited. A failure here is only logged, so
-        /// the chain stops because no answer will come to advance it.
+        /// it; this replaces whatever recipe was being edited. A failure here is logged and ends the
+        /// chain, so a later manual run does not advance it.
         /// </summary>
         private void ActivateNextInitialRecipe()
         {
@@ -262,6 +263,7 @@ namespace DIEP_GUI
             {
                 Logger.LogMessage(logLevel.ERR, "While switching to the next initial recipe " + _initialRecipes[(int)_initializeRecipePointer] + 
                     " an error occured: " + e.Message);
+                _initializeRecipePointer = null;
             }
         }
 
@@ -296,6 +298,7 @@ namespace DIEP_GUI
             }
             catch (Exception e)
             {
+                _initializeRecipePointer = null;
                 Logger.LogMessage(logLevel.ERR, "While starting the initial recipes an error occured: " + e.Message);
             }            
         }
@@ -374,6 +377,8 @@ namespace DIEP_GUI
         {
             try
             {
+                // The command built for the previous register no longer matches the inputs.
+                Btn_AddCommand.IsEnabled = false;
                 if (TB_RegNumber.Text.Length == 4)
                 {
                     TextBox txtBox = (TextBox)sender;
@@ -384,12 +389,9 @@ namespace DIEP_GUI
 
                     _selectedRegister = _activePHY.ActivePRI.GetRegByAddress(regAddress, _selectedMMD);
 
-                    // Unlike the MMD handler, the error label is not cleared and the write box is
-                    // not disabled here, so a previous state remains visible.
-                    if (_selectedRegister != null)
-                        TB_WriteValue.IsEnabled = true;
-                    else
-                        LB_RegisterError.Content = "Register not inlcuded in configuration file";
+                    // The write box and the error label follow the register just looked up.
+                    TB_WriteValue.IsEnabled = _selectedRegister != null;
+                    LB_RegisterError.Content = _selectedRegister != null ? "" : "Register not inlcuded in configuration file";
                 }
                 else
                 {
@@ -427,6 +429,8 @@ namespace DIEP_GUI
                 else
                 {
                     _writeValue = null;
+                    // The command built for the previous value no longer matches the inputs.
+                    Btn_AddCommand.IsEnabled = false;
                     LB_WriteValueError.Content = "";
                 }
             }
@@ -537,11 +541,11 @@ namespace DIEP_GUI
                     _activeRecipe.SaveRecipe();
                 }
                 _activeRecipe.LoadRecipe();
+                ShowRecipe();
 
-                // The list box is only refreshed when the loaded recipe has commands.
+                // Saving is only enabled when the loaded recipe has commands.
                 if (_activeRecipe.RecipeFormatCommands.Count != 0)
                 {
-                    ShowRecipe();
                     Btn_SaveRecipe.IsEnabled = true;
                 }
             }
@@ -631,6 +635,9 @@ namespace DIEP_GUI
         {
             try
             {
+                // Its answer would advance the start-up chain while that still runs.
+                if (_initializeRecipePointer != null)
+                    throw new ArgumentException("The start-up recipes are still running.");
                 ExecuteActiveRecipe();
             }
             catch (ArgumentException except)

@@ -192,9 +192,10 @@ namespace DIEP_GUI
             try
             {
                 var currentHexVal = GetCompleteBinValue().ToHex();
-                // The hex box is written only if its value differs, which keeps the hex and binary
-                // handlers from retriggering each other without end.
-                if (new HexVal_2Byte(TB_hexVal.Text) != currentHexVal)
+                // The hex box is written only if its text differs, which keeps the hex and binary
+                // handlers from retriggering each other without end; an empty or incomplete box
+                // differs too.
+                if (TB_hexVal.Text != currentHexVal.HexVal)
                     TB_hexVal.Text = currentHexVal.HexVal;
             }
             catch (ArgumentException ex)

@@ -114,9 +114,10 @@ namespace DIEP_GUI
             }
             catch (Exception ex)
             {
-                // This uses command [0] to name the failing run. If the recipe is empty, building
-                // this message throws inside the catch block.
-                Logger.LogMessage(logLevel.error, "While executing a recipe and sending the message " + _activeRecipe.RecipeFormatCommands[0].Command.TransmissionMessage + " and error occured " + ex.Message);
+                // No answer will come, so a running start-up chain ends here. The first command,
+                // if any, names the failing run.
+                _initializeRecipePointer = null;
+                Logger.LogMessage(logLevel.error, "While executing a recipe and sending the message " + _activeRecipe.RecipeFormatCommands.FirstOrDefault()?.Command.TransmissionMessage + " and error occured " + ex.Message);
                 // May run off the UI thread, so the label is written through its Dispatcher.
                 LB_WriteValueError.Dispatcher.BeginInvoke(new Action(() =>
                 {
@@ -141,8 +142,8 @@ namespace DIEP_GUI
                 {
                     // The initialize chain is driven by the answers. Each finished run moves the
                     // pointer one step and starts the next recipe, so the startup recipes run
-                    // strictly one after another, never all at once. A user Execute run while the
-                    // chain is active also arrives here and advances the pointer.
+                    // strictly one after another, never all at once. Execute is refused while the
+                    // chain is active, so no other answer advances the pointer.
                     ++_initializeRecipePointer;
                     if (_initializeRecipePointer < _initialRecipes.Count)
                     {
@@ -224,8 +225,9 @@ namespace DIEP_GUI
             catch (Exception ex)
             {
                 // The index and list are read again here. If the pointer or list caused the
-                // failure, this line throws out of the catch block as well.
+                // failure, this line throws out of the catch block as well. The chain ends here.
                 Logger.LogMessage(logLevel.error, "While switching to the next initial recipe " + _initialRecipes[(int)_initializeRecipePointer] + " an error occured: " + ex.Message);
+                _initializeRecipePointer = null;
             }
 
 
@@ -269,6 +271,7 @@ namespace DIEP_GUI
             }
             catch (Exception ex)
             {
+                _initializeRecipePointer = null;
                 Logger.LogMessage(logLevel.error, "While starting the initial recipes an error occured: " + ex.Message);
             }
         }
@@ -551,10 +554,10 @@ namespace DIEP_GUI
                 }
 
                 _activeRecipe.LoadRecipe();
-                // If the loaded recipe has no commands, the list box keeps its old entries.
+                ShowRecipe();
+                // Saving is only enabled when the loaded recipe has commands.
                 if (_activeRecipe.RecipeFormatCommands.Count > 0)
                 {
-                    ShowRecipe();
                     Btn_SaveRecipe.IsEnabled = true;
                 }
             }
@@ -675,6 +678,9 @@ namespace DIEP_GUI
         {
             try
             {
+                // Its answer would advance the start-up chain while that still runs.
+                if (_initializeRecipePointer != null)
+                    throw new ArgumentException("The start-up recipes are still running.");
                 ExecuteActiveRecipe();
             }
             catch(ArgumentException ex)

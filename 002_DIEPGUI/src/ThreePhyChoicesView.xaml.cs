@@ -98,7 +98,7 @@ namespace DIEP_GUI {
             }
             else if (phy.AllPossiblePRI.Count == 1) {
                this.log.Info($"Found phy register image file for: {phy.PhyType}");
-               hasRegisterImageLoaded = phy.ActivePRI.PriName;
+               hasRegisterImageLoaded = phy.AllPossiblePRI[0].PriName;
             }
             else {
                hasRegisterImageLoaded = "Multiple choices detected";

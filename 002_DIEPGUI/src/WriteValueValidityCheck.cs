@@ -34,12 +34,12 @@ namespace DIEP_GUI
          */
         public void CheckWriteValueValidity(Register targetRegister, USBTransmissionFormat registerStatusRequest, HexVal_2Byte message)
         {
-            // The request is sent before the target and planned value are stored; the callback
-            // reads those fields, so a reply arriving first would use the previous call's values.
-            _commServer.InvokeSendMessages(registerStatusRequest, MSPMessageRecieved);
-
+            // The target and planned value are stored before the request is sent, since the
+            // callback reads them.
             _targetRegister = targetRegister;
             _plannedWriteValue = message.ToBin();
+
+            _commServer.InvokeSendMessages(registerStatusRequest, MSPMessageRecieved);
         }
 
         /**
@@ -56,8 +56,8 @@ namespace DIEP_GUI
          */
         private void MSPMessageRecieved(bool success, string MSPAnswer)
         {
-            // Check if message status of the answer is OK, Error or Timeout
-            if (!success && MSPAnswer != "Timeout")
+            // An error or a timeout gives no register value to compare
+            if (!success)
             {
                 // raise event to send the error notification to the subscribers
                 EvaluationCompleted?.Invoke(null, null);

@@ -98,8 +98,8 @@ namespace DIEP_GUI.ApplicationMenu
                 TC_ApplicationMenu.Items.Add(registerDumpTab);
 
                 // If the revision cannot be parsed or is below the threshold, an explanatory label
-                // stands in for the polling view.
-                if (double.TryParse(ApplicationMenuViewModel.SelectedMSPDev.Api.SoftwareRev, out var swVersion) && swVersion >= swWithPollingImplementation)
+                // stands in for the polling view. The board writes a dot as decimal separator.
+                if (double.TryParse(ApplicationMenuViewModel.SelectedMSPDev.Api.SoftwareRev, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var swVersion) && swVersion >= swWithPollingImplementation)
                 {
                     RegisterPollingView pollingView = new RegisterPollingView();
                     // The polling tab itself is not bound, so it stays usable while its start and
@@ -249,8 +249,8 @@ namespace DIEP_GUI.ApplicationMenu
         }
 
         /// <summary>
-        /// Passes the macro result to the success or failure action. If neither action is set, only
-        /// a warning is logged.
+        /// Passes the macro result to the success or failure action, where that one is set. If
+        /// neither action is set, only a warning is logged.
         /// </summary>
         private void ShowSuccess(bool success, List<string> arg2)
         {
@@ -258,11 +258,11 @@ namespace DIEP_GUI.ApplicationMenu
             {
                 if (success)
                 {
-                    MacroExecutionSucceded.Invoke();
+                    MacroExecutionSucceded?.Invoke();
                 }
                 else
                 {
-                    MacroExecutionFailed.Invoke();
+                    MacroExecutionFailed?.Invoke();
                 }
             }
             else

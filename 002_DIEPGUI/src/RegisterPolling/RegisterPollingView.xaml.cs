@@ -422,7 +422,8 @@ namespace DIEP_GUI.RegisterPolling
             // Value is set before Maximum. While Maximum is still the old bound, a larger value is
             // clamped and the slider ends below maxValue; setting Maximum first would let Value
             // reach it.
-            _originSlider[index].IsEnabled = enable;
+            // Set as current value, so the binding to EnableSlider stays in place.
+            _originSlider[index].SetCurrentValue(Slider.IsEnabledProperty, enable);
             // Changing Value fires _Scrollbar_ValueChanged, which pushes the new origin to the
             // view model.
             _originSlider[index].Value = maxValue;
@@ -442,11 +443,11 @@ namespace DIEP_GUI.RegisterPolling
         {
             int tmp;
 
-            // Only whole numbers from int.MinValue up to 100 are taken as the step width; anything
-            // else sets TimeStepwidth to 0 and shows an error.
+            // Only whole numbers from 1 up to 100 are taken as the step width; anything else sets
+            // TimeStepwidth to 0 and shows an error.
             if (int.TryParse(((TextBox)sender).Text, out tmp))
             {
-                if (tmp <= _maxPollFrequency)
+                if (tmp > 0 && tmp <= _maxPollFrequency)
                 {
                     _regPollVM.TimeStepwidth = tmp;
                     Lb_ErrorPollFreq.Content = "";
@@ -528,8 +529,9 @@ namespace DIEP_GUI.RegisterPolling
             {
                 _regPollVM.LoadSript();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Logger.LogMessage(logLevel.ERROR, "Loading a script caused the exception: " + ex.Message);
             }
         }
 
