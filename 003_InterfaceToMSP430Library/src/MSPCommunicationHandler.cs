@@ -37,8 +37,8 @@ namespace InterfaceToMSP430Library
         }
 
         /// <summary>
-        /// Subscribes a new handler on every call; earlier polling handlers stay attached to the
-        /// response event.
+        /// Subscribes a new handler on every call; ActivatePolling drops the earlier ones, so only
+        /// this call's callback gets the polling lines.
         /// </summary>
         internal void SendPollingRequest(string phyID, int timeStepwidth, List<HexVal_1Byte> activeMMD, List<HexVal_2Byte> activeRegister, List<string> writeCommands ,Action<string> pollingCallback)
         {

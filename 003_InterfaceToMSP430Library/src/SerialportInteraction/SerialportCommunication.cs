@@ -262,11 +262,13 @@ namespace InterfaceToMSP430Library.SerialportInteraction
 
         /// <summary>
         /// Swaps handlers so each chunk goes straight to the polling callback instead of being
-        /// accumulated.
+        /// accumulated; the callbacks of a polling started before are dropped.
         /// </summary>
         public void ActivatePolling()
         {
+            responseRecived = null;
             _serialPort.DataReceived -= new System.IO.Ports.SerialDataReceivedEventHandler(PublishSerialportResponse);
+            _serialPort.DataReceived -= new System.IO.Ports.SerialDataReceivedEventHandler(PublishPollingResponse);
             _serialPort.DataReceived += new System.IO.Ports.SerialDataReceivedEventHandler(PublishPollingResponse);
         }
 
