@@ -160,8 +160,8 @@ namespace InterfaceToMSP430Library.ServerCommandos
 
         /// <summary>
         /// Returns the first SoftwareRevision entry that has content, parsed with a dot as decimal
-        /// separator whatever the culture. A topic line without content is skipped, and an unparsable value ends the
-        /// search with an error.
+        /// separator whatever the culture. A topic line without content is skipped, and an
+        /// unparsable value ends the search with an error.
         /// </summary>
         private double? FindSoftwareVersionInMSPAnswer(string[] mspAnswer, out string errorMessage)
         {
