@@ -239,12 +239,14 @@ namespace Tests
             var gate = new object();
             var routineRuns = 0;
             _server.SetRoutine(new MSPMacroHandler(device.Api, phy1).GetReadMacroDelegate(image.Metadata.ReadMacros[0]), (success, text) => Interlocked.Increment(ref routineRuns));
+            void StartPolling(Action<string> callback) => _server.InvokeRegisterPolling(phy1.DeciVal, 100, new List<HexVal_2Byte> { new HexVal_2Byte("0010"), new HexVal_2Byte("0011") },
+                new List<HexVal_1Byte> { new HexVal_1Byte("1F"), new HexVal_1Byte("1F") },
+                new List<string> { Message(device, "1F", "0011", "ABCD").TransmissionMessage }, callback);
             var earlier = 0;
-            // Started twice, as a second press on Start does: only the later callback gets the lines.
-            foreach (Action<string> callback in new Action<string>[] { chunk => Interlocked.Increment(ref earlier), chunk => { lock (gate) received += chunk; } })
-                _server.InvokeRegisterPolling(phy1.DeciVal, 100, new List<HexVal_2Byte> { new HexVal_2Byte("0010"), new HexVal_2Byte("0011") },
-                    new List<HexVal_1Byte> { new HexVal_1Byte("1F"), new HexVal_1Byte("1F") },
-                    new List<string> { Message(device, "1F", "0011", "ABCD").TransmissionMessage }, callback);
+            // Started again while it runs, as a second press on Start does: only the later callback gets the lines.
+            StartPolling(chunk => Interlocked.Increment(ref earlier));
+            Wait.Until(() => Volatile.Read(ref earlier) > 0);
+            StartPolling(chunk => { lock (gate) received += chunk; });
             Wait.Until(() => { lock (gate) return received.Split('\n').Length > 4; });
             var earlierChunks = Volatile.Read(ref earlier);
             lock (gate) Assert.All(received.Split('\n').SkipLast(1), line => Assert.Equal("0005 ABCD", line));
