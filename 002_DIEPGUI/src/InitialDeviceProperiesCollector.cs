@@ -269,6 +269,7 @@ namespace DIEP_GUI
             PHYRegisterImageMetadata metaData = phy.ActivePRI.Metadata;
             // Macros of a previously active PRI do not stay when this one lacks them.
             phy.SetAsMaster = phy.SetAsSlave = phy.HWReset = phy.SWReset = phy.SWRestart = null;
+            phy.SetMACMode = null;
             phy.GetMasterSlaveStatus = phy.GetAutonomousManagedState = phy.GetSignalQualityIndex = phy.GetMACMode = null;
             if (metaData.WriteMacros != null)
             {
