@@ -66,10 +66,6 @@ namespace CoreLibrary
         Error,
         Debug,
         Info,
-        Warning,
-        // Other spellings of the same levels used by the callers; trace-like levels log as Debug.
-        FATAL = Fatal, ERR = Error, ERROR = Error, error = Error, eError = Error,
-        INFO = Info, info = Info, INF = Info, eInfo = Info, WARN = Warning,
-        DEBUG = Debug, debug = Debug, DEB = Debug, TRACE = Debug, Trace = Debug, eTrace = Debug, MSGDET = Debug, Verbose = Debug
+        Warning
     }
 }

@@ -31,7 +31,7 @@ namespace DIEP_GUI
         public CommandHandlingView()
         {
             Logger.SetLogManager("CommandHandler");
-            Logger.LogMessage(logLevel.INFO, "CommandHandler is going to be initialized");
+            Logger.LogMessage(logLevel.Info, "CommandHandler is going to be initialized");
             bitfieldCounter = 0;
             // The field initializers have already dereferenced SelectedPHY before this check runs.
             if (ApplicationMenuViewModel.SelectedPHY == null)
@@ -41,7 +41,7 @@ namespace DIEP_GUI
             // The handler is subscribed before any validity check can start, so no result is lost.
             _validityRevisor.EvaluationCompleted += ValidityCheckComplete;
             InitializeComponent();
-            Logger.LogMessage(logLevel.INFO, "CommandHandler is innitialized.");
+            Logger.LogMessage(logLevel.Info, "CommandHandler is innitialized.");
             ShowCustomerAccessType();
             ListPossibleMMDs();
             // This records how many children the grid has from XAML: the 16 bit-number labels and
@@ -153,7 +153,7 @@ namespace DIEP_GUI
 
             else
             {
-                Logger.LogMessage(logLevel.ERROR, mspAnswer);
+                Logger.LogMessage(logLevel.Error, mspAnswer);
             }
 
             GiveVisualFeedback(success && everythingIsFine);
@@ -240,7 +240,7 @@ namespace DIEP_GUI
         {
             try
             {
-                Logger.LogMessage(logLevel.INFO,
+                Logger.LogMessage(logLevel.Info,
                     String.Format($"The following Custom Accesstypes were detected: "));
                 foreach (string customAccestypeAcro in _activePHY.ActivePRI.GetListOfCustomerAccesstypes())
                 {
@@ -251,14 +251,14 @@ namespace DIEP_GUI
                                        $"{writeAccesstype}" + Environment.NewLine);
                 }
 
-                Logger.LogMessage(logLevel.INFO, String.Format($"{TB_CustomAccessTypes.Text}"));
+                Logger.LogMessage(logLevel.Info, String.Format($"{TB_CustomAccessTypes.Text}"));
             }
             catch (Exception e)
             {
                 TB_CustomAccessTypes.Text = "An error occurred during loding the Custom Accesstypes. \n" +
                                            "The application switches to reduced function view. \n" +
                                            "For more information look into the log file.";
-                Logger.LogMessage(logLevel.FATAL, String.Format($"Unknown exception. Exceptiontype: {e.GetType().ToString()}; " +
+                Logger.LogMessage(logLevel.Fatal, String.Format($"Unknown exception. Exceptiontype: {e.GetType().ToString()}; " +
                                                                 $"Exception Message: {e.Message}"));
             }
 
@@ -309,12 +309,12 @@ namespace DIEP_GUI
             catch (ArgumentException e)
             {
                 ErrorOccurred();
-                Logger.LogMessage(logLevel.ERROR, String.Format($"Error during calculation of bin value: {e}"));
+                Logger.LogMessage(logLevel.Error, String.Format($"Error during calculation of bin value: {e}"));
             }
             catch (Exception e)
             {
                 ErrorOccurred();
-                Logger.LogMessage(logLevel.ERROR,
+                Logger.LogMessage(logLevel.Error,
                     String.Format(
                         $" Unknown error during calculation of bin value. Errortype: {e.GetType().ToString()} Errormessage: {e.Message}"));
             }
@@ -344,12 +344,12 @@ namespace DIEP_GUI
             catch (ArgumentException e)
             {
                 ErrorOccurred();
-                Logger.LogMessage(logLevel.ERROR, String.Format($"Error during calculation of hex value: {e}"));
+                Logger.LogMessage(logLevel.Error, String.Format($"Error during calculation of hex value: {e}"));
             }
             catch (Exception e)
             {
                 ErrorOccurred();
-                Logger.LogMessage(logLevel.ERROR,
+                Logger.LogMessage(logLevel.Error,
                     String.Format(
                         $" Unknown error during calculation of hex value. Errortype: {e.GetType().ToString()} Errormessage: {e.Message}"));
             }
@@ -524,12 +524,12 @@ namespace DIEP_GUI
             catch (ArgumentException e1)
             {
                 ErrorOccurred();
-                Logger.LogMessage(logLevel.ERROR, String.Format($"Error during bin value change: {e1}"));
+                Logger.LogMessage(logLevel.Error, String.Format($"Error during bin value change: {e1}"));
             }
             catch (Exception e1)
             {
                 ErrorOccurred();
-                Logger.LogMessage(logLevel.ERROR,
+                Logger.LogMessage(logLevel.Error,
                     String.Format(
                         $"Unknown error during bin value change. Errortype: {e1.GetType().ToString()} Errormessage: {e1.Message}"));
             }
@@ -562,12 +562,12 @@ namespace DIEP_GUI
             catch (ArgumentException e1)
             {
                 ErrorOccurred();
-                Logger.LogMessage(logLevel.ERROR, String.Format($"Error during hex value change: {e1}"));
+                Logger.LogMessage(logLevel.Error, String.Format($"Error during hex value change: {e1}"));
             }
             catch (Exception e1)
             {
                 ErrorOccurred();
-                Logger.LogMessage(logLevel.ERROR,
+                Logger.LogMessage(logLevel.Error,
                     String.Format(
                         $"Unknown error during hex value change. Errortype: {e1.GetType().ToString()} Errormessage: {e1.Message}"));
             }
@@ -662,12 +662,12 @@ namespace DIEP_GUI
             catch (ArgumentException e1)
             {
                 ErrorOccurred();
-                Logger.LogMessage(logLevel.ERROR, String.Format($"Error during RegNumb value change: {e1}"));
+                Logger.LogMessage(logLevel.Error, String.Format($"Error during RegNumb value change: {e1}"));
             }
             catch (Exception e1)
             {
                 ErrorOccurred();
-                Logger.LogMessage(logLevel.ERROR,
+                Logger.LogMessage(logLevel.Error,
                     String.Format(
                         $"Unknown error during RegNumb value change. Errortype: {e1.GetType().ToString()} Errormessage: {e1.Message}"));
             }
@@ -718,12 +718,12 @@ namespace DIEP_GUI
             catch (ArgumentException e1)
             {
                 ErrorOccurred();
-                Logger.LogMessage(logLevel.ERROR, String.Format($"Error during selecting bit details: {e1}"));
+                Logger.LogMessage(logLevel.Error, String.Format($"Error during selecting bit details: {e1}"));
             }
             catch (Exception e1)
             {
                 ErrorOccurred();
-                Logger.LogMessage(logLevel.ERROR,
+                Logger.LogMessage(logLevel.Error,
                     String.Format(
                         $"Unknown error during selecting bit details. Errortype: {e1.GetType().ToString()} Errormessage: {e1.Message}"));
             }
@@ -743,12 +743,12 @@ namespace DIEP_GUI
             catch (ArgumentException e1)
             {
                 ErrorOccurred();
-                Logger.LogMessage(logLevel.ERROR, String.Format($"Error during read execution: {e1}"));
+                Logger.LogMessage(logLevel.Error, String.Format($"Error during read execution: {e1}"));
             }
             catch (Exception e1)
             {
                 ErrorOccurred();
-                Logger.LogMessage(logLevel.ERROR,
+                Logger.LogMessage(logLevel.Error,
                     String.Format(
                         $"Unknown error during read execution. Errortype: {e1.GetType().ToString()} Errormessage: {e1.Message}"));
             }
@@ -770,12 +770,12 @@ namespace DIEP_GUI
             catch (ArgumentException e1)
             {
                 ErrorOccurred();
-                Logger.LogMessage(logLevel.ERROR, String.Format($"Error during write execution: {e1}"));
+                Logger.LogMessage(logLevel.Error, String.Format($"Error during write execution: {e1}"));
             }
             catch (Exception e1)
             {
                 ErrorOccurred();
-                Logger.LogMessage(logLevel.ERROR,
+                Logger.LogMessage(logLevel.Error,
                     String.Format(
                         $"Unknown error during write execution. Errortype: {e1.GetType().ToString()} Errormessage: {e1.Message}"));
             }
@@ -847,7 +847,7 @@ namespace DIEP_GUI
             }
             catch (Exception e1)
             {
-                Logger.LogMessage(logLevel.ERROR, e1.Message);
+                Logger.LogMessage(logLevel.Error, e1.Message);
                 LB_ErrorMEssage.Content = "Error occured. Details in logfile";
             }
 

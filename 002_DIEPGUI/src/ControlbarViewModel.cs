@@ -116,9 +116,9 @@ namespace DIEP_GUI
                     throw new ArgumentException("COM devices list is null");
                 }
 
-                Logger.LogMessage(logLevel.Trace, "Found devices:");
+                Logger.LogMessage(logLevel.Debug, "Found devices:");
                 // A null port name is logged as an empty string.
-                _foundDevices.ForEach(n => Logger.LogMessage(logLevel.Trace, n.ComPort.PortName ?? ""));
+                _foundDevices.ForEach(n => Logger.LogMessage(logLevel.Debug, n.ComPort.PortName ?? ""));
 
                 //Setup
                 var initPropertyCollector = new InitialDeviceProperiesCollector(_foundDevices, MainWindowViewModel._deviceDescriptionFilePath, MainWindowViewModel._globalScriptsPath);
@@ -221,7 +221,7 @@ namespace DIEP_GUI
                     CreateMACInterfaceSelection();
                     ConnectionMode = $"Connection Mode: {_activePHY.masterSlaveStatus} ";
                     DDFName = "Active DDF: " + _activePHY.ActivePRI.PriName;
-                    Logger.LogMessage(logLevel.Trace, ConnectedCOM + "; " + ConnectedPHY);
+                    Logger.LogMessage(logLevel.Debug, ConnectedCOM + "; " + ConnectedPHY);
 
                     var applicationMenu = new ApplicationMenuView(chosenMSPDev, _activePHY, false);
                     // += takes the delegate values ChangeSucceeded and ErrorOccurred hold right
@@ -237,7 +237,7 @@ namespace DIEP_GUI
                     SignalQuality = "Signal Quality: Not supported";
                     DDFName = "Active DDF: none selected";
                     System.Windows.Forms.MessageBox.Show("The chosen PHY has no corresponding register image file.\nTherefore most of the features of this tool will be deactivated.");
-                    Logger.LogMessage(logLevel.Trace, "The chosen PHY has no corresponding register image file. Entering reduced ExecutionOverview.");
+                    Logger.LogMessage(logLevel.Debug, "The chosen PHY has no corresponding register image file. Entering reduced ExecutionOverview.");
                     // true selects the reduced menu. Only its tabs' errors are reported here, and
                     // the PHY settings and reset buttons stay hidden.
                     var applicationMenu = new ApplicationMenuView(chosenMSPDev, _activePHY, true);

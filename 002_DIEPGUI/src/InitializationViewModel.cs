@@ -95,12 +95,12 @@ For devices under development an individual script can be loaded via the page ""
         {
             _initialCurrentStageContent = "";
             Logger.SetLogManager("InitializationViewModel");
-            Logger.LogMessage(logLevel.INFO, "Instantiated InitializationView");
+            Logger.LogMessage(logLevel.Info, "Instantiated InitializationView");
             showRetryConnectionButton = false;
             showContinueButton = false;
             _communicationServer = InterfaceToMSP430Library.CommunicationServer.GetServerInstance();
             StartConnection();
-            Logger.LogMessage(logLevel.INFO, "Started seach for devices");
+            Logger.LogMessage(logLevel.Info, "Started seach for devices");
         }
         /// <summary>
         /// The result comes later through the ShowFoundComports callback. If this throws, the error
@@ -122,12 +122,12 @@ For devices under development an individual script can be loaded via the page ""
             }
             catch (Exception e)
             {
-                Logger.LogMessage(logLevel.ERROR, "Communication was not able to be started, due to error: " + e.Message);
+                Logger.LogMessage(logLevel.Error, "Communication was not able to be started, due to error: " + e.Message);
             }
         }
         private void AllManufacturerEnabled(bool success, string answer)
         {
-            Logger.LogMessage(logLevel.WARN, "All PHYs are enabled");
+            Logger.LogMessage(logLevel.Warning, "All PHYs are enabled");
         }
         /// <summary>
         /// Text changes go through _mainthread.Invoke. Continue appears only on success with at
@@ -141,10 +141,10 @@ For devices under development an individual script can be loaded via the page ""
                 {
                     if (foundMSPDevices != null && foundMSPDevices.Count > 0)
                     {
-                        Logger.LogMessage(logLevel.WARN, string.Format("Found devices: {0}", foundMSPDevices.Count));
+                        Logger.LogMessage(logLevel.Warning, string.Format("Found devices: {0}", foundMSPDevices.Count));
 
                         // A null port name is logged as an empty line.
-                        foundMSPDevices.ForEach(n => Logger.LogMessage(logLevel.INFO, n.ComPort.PortName == null ? "" : n.ComPort.PortName));
+                        foundMSPDevices.ForEach(n => Logger.LogMessage(logLevel.Info, n.ComPort.PortName == null ? "" : n.ComPort.PortName));
                         // This completes the pending line, for example "Searching MSP
                         // device...succeded".
                         MainWindowViewModel._mainthread.Invoke(() => { CurrentInitStep += "succeded" + "\n" + "Found devices:" + "\n"; });
@@ -165,7 +165,7 @@ For devices under development an individual script can be loaded via the page ""
                     }
                     else
                     {
-                        Logger.LogMessage(logLevel.WARN, "No MSP devices found" + "\n");
+                        Logger.LogMessage(logLevel.Warning, "No MSP devices found" + "\n");
                         MainWindowViewModel._mainthread.Invoke(
                             () =>
                             {
@@ -176,7 +176,7 @@ For devices under development an individual script can be loaded via the page ""
                 }
                 else
                 {
-                    Logger.LogMessage(logLevel.ERROR, "Communication server failed, error saved in logfile");
+                    Logger.LogMessage(logLevel.Error, "Communication server failed, error saved in logfile");
                     MainWindowViewModel._mainthread.Invoke(() => { CurrentInitStep += "FAILED." + "\n" + feedBack + "\n"; });
                     ShowRetryConnectionButtons = true;
                 }
@@ -187,7 +187,7 @@ For devices under development an individual script can be loaded via the page ""
             }
             catch (Exception e)
             {
-                Logger.LogMessage(logLevel.ERROR, "Error while evaluating the detected MSP devices, due to error: " + e.Message);
+                Logger.LogMessage(logLevel.Error, "Error while evaluating the detected MSP devices, due to error: " + e.Message);
             }
 
         }
@@ -198,7 +198,7 @@ For devices under development an individual script can be loaded via the page ""
         /// </summary>
         internal void ContinueWithNextUI()
         {
-            Logger.LogMessage(logLevel.INFO, "Change back to MainWindow");
+            Logger.LogMessage(logLevel.Info, "Change back to MainWindow");
             if (this._connectionSucceded != null)
             {
                 MainWindowViewModel._mainthread.BeginInvoke(this._connectionSucceded, this._foundMSPDevices);
@@ -225,7 +225,7 @@ For devices under development an individual script can be loaded via the page ""
         /// </summary>
         public void RetryConnection()
         {
-            Logger.LogMessage(logLevel.WARN, string.Format("Retry Connection\n"));
+            Logger.LogMessage(logLevel.Warning, string.Format("Retry Connection\n"));
             // Hidden while the new search runs. ShowFoundComports shows it again if that search
             // fails.
             ShowRetryConnectionButtons = false;

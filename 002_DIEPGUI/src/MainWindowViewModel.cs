@@ -63,8 +63,8 @@ namespace DIEP_GUI
             // set up.
             log4net.GlobalContext.Properties["LogFilePath"] = _localAppFolder + "Logfile.txt";
             Logger.SetLogManager("MainWindowVM");
-            Logger.LogMessage(logLevel.WARN, "DIEP " + _softwareVersion + " started");
-            Logger.LogMessage(logLevel.INFO, string.Format("Application root directory {0}", _installationRootDirectory));
+            Logger.LogMessage(logLevel.Warning, "DIEP " + _softwareVersion + " started");
+            Logger.LogMessage(logLevel.Info, string.Format("Application root directory {0}", _installationRootDirectory));
             availablePhys = new List<PHY>();
 
             try
@@ -85,29 +85,29 @@ namespace DIEP_GUI
                 // come first.
                 _communicationServer = CommunicationServer.InitiateServer(_configuration.CurrentSettings, _configuration.Timeout, _configuration.RoutineIntervall);
 
-                Logger.LogMessage(logLevel.INFO, "Configuration file loaded: " + _configurationFilePath);
+                Logger.LogMessage(logLevel.Info, "Configuration file loaded: " + _configurationFilePath);
 
                 BannerPath = _installationRootDirectory + "Images\\TI_Banner.png";
                 IconPath = _installationRootDirectory + "Images\\TI_Icon.ico";
 
                 // Missing images are only logged and startup goes on.
                 if (!File.Exists(BannerPath) || !File.Exists(IconPath))
-                    Logger.LogMessage(logLevel.FATAL, string.Format("One of these image files does not exist: \n{0}\n{1}\n", BannerPath, IconPath));
+                    Logger.LogMessage(logLevel.Fatal, string.Format("One of these image files does not exist: \n{0}\n{1}\n", BannerPath, IconPath));
                 else
-                    Logger.LogMessage(logLevel.INFO, string.Format("Both images were loaded: \n{0}\n{1}\n", BannerPath, IconPath));
+                    Logger.LogMessage(logLevel.Info, string.Format("Both images were loaded: \n{0}\n{1}\n", BannerPath, IconPath));
 
             }
             catch (ArgumentException ae)
             {
                 System.Windows.Forms.MessageBox.Show("MainWindow initialization failed. Detailed information can be found in the Logfile in " + _localAppFolder + "\n\n");
 
-                Logger.LogMessage(logLevel.ERROR, ae.Message);
+                Logger.LogMessage(logLevel.Error, ae.Message);
                 Application.Current.Shutdown();
             }
             catch (Exception e)
             {
-                Logger.LogMessage(logLevel.ERROR, string.Format("Unknown exception. Exceptiontype: {0}; Exception Message: {1}\n\n", e.GetType().ToString(), e.Message));
-                Logger.LogMessage(logLevel.ERROR, "Stack trace:" + e.StackTrace);
+                Logger.LogMessage(logLevel.Error, string.Format("Unknown exception. Exceptiontype: {0}; Exception Message: {1}\n\n", e.GetType().ToString(), e.Message));
+                Logger.LogMessage(logLevel.Error, "Stack trace:" + e.StackTrace);
                 System.Windows.Forms.MessageBox.Show("MainWindow initialization failed. Detailed information can be found in the Logfile in " + _localAppFolder);
                 Application.Current.Shutdown();
             }

@@ -58,9 +58,9 @@ namespace DIEP_GUI
         public RecipeHandlingView()
         {
             Logger.SetLogManager("RecipeHandler");
-            Logger.LogMessage(logLevel.INF, "RecipeHandler is going to be initialized");
+            Logger.LogMessage(logLevel.Info, "RecipeHandler is going to be initialized");
             InitializeComponent();
-            Logger.LogMessage(logLevel.INF, "RecipeHandler is initialized");
+            Logger.LogMessage(logLevel.Info, "RecipeHandler is initialized");
 
             try
             {
@@ -72,17 +72,17 @@ namespace DIEP_GUI
                 _validityRevisor.EvaluationCompleted += WriteValueEvaluatioCompleted;
 
                 ExecuteAllInitializeRecipes();
-                Logger.LogMessage(logLevel.DEB, "Initialize recipes are successfully executed.");
+                Logger.LogMessage(logLevel.Debug, "Initialize recipes are successfully executed.");
             }
             catch (ArgumentException except)
             {
                 GiveVisualFeedback(false);
-                Logger.LogMessage(logLevel.ERR, $@"Error occurred during initialization of recipe handling view: {except.ToString()}");
+                Logger.LogMessage(logLevel.Error, $@"Error occurred during initialization of recipe handling view: {except.ToString()}");
             }
             catch (Exception except)
             {
                 GiveVisualFeedback(false);
-                Logger.LogMessage(logLevel.ERR, $@"Unknown error occurred during initialization of recipe handling view. Errortype: {except.GetType().ToString()} Errormessage: {except.Message}");
+                Logger.LogMessage(logLevel.Error, $@"Unknown error occurred during initialization of recipe handling view. Errortype: {except.GetType().ToString()} Errormessage: {except.Message}");
             }
         }
 
@@ -200,7 +200,7 @@ namespace DIEP_GUI
             catch (Exception e)
             {
                 _initializeRecipePointer = null;
-                Logger.LogMessage(logLevel.ERR, "While executing a recipe and sending the message " + _activeRecipe.RecipeFormatCommands.FirstOrDefault()?.Command.TransmissionMessage +
+                Logger.LogMessage(logLevel.Error, "While executing a recipe and sending the message " + _activeRecipe.RecipeFormatCommands.FirstOrDefault()?.Command.TransmissionMessage +
                     " and error occured " + e.Message);
 
                 LB_WriteValueError.Dispatcher.BeginInvoke(new Action(() =>
@@ -237,7 +237,7 @@ namespace DIEP_GUI
             }
             catch(Exception e)
             {
-                Logger.LogMessage(logLevel.ERR, "While a recipe execution an error orrucerd while handling the received messages. " + e.Message);
+                Logger.LogMessage(logLevel.Error, "While a recipe execution an error orrucerd while handling the received messages. " + e.Message);
 
                 LB_WriteValueError.Dispatcher.BeginInvoke(new Action(() =>
                 {
@@ -261,7 +261,7 @@ namespace DIEP_GUI
             }
             catch (Exception e)
             {
-                Logger.LogMessage(logLevel.ERR, "While switching to the next initial recipe " + _initialRecipes[(int)_initializeRecipePointer] + 
+                Logger.LogMessage(logLevel.Error, "While switching to the next initial recipe " + _initialRecipes[(int)_initializeRecipePointer] + 
                     " an error occured: " + e.Message);
                 _initializeRecipePointer = null;
             }
@@ -299,7 +299,7 @@ namespace DIEP_GUI
             catch (Exception e)
             {
                 _initializeRecipePointer = null;
-                Logger.LogMessage(logLevel.ERR, "While starting the initial recipes an error occured: " + e.Message);
+                Logger.LogMessage(logLevel.Error, "While starting the initial recipes an error occured: " + e.Message);
             }            
         }
 
@@ -321,12 +321,12 @@ namespace DIEP_GUI
             catch (ArgumentException except)
             {
                 GiveVisualFeedback(false);
-                Logger.LogMessage(logLevel.ERR, $@"Error occured while initialize recipes were about to visualized: {except.ToString()}");
+                Logger.LogMessage(logLevel.Error, $@"Error occured while initialize recipes were about to visualized: {except.ToString()}");
             }
             catch (Exception except)
             {
                 GiveVisualFeedback(false);
-                Logger.LogMessage(logLevel.ERR, $@"Unknown error occured while initialize recipes were about to visualized. Errortype: {except.GetType().ToString()} Errormessage: {except.Message}");
+                Logger.LogMessage(logLevel.Error, $@"Unknown error occured while initialize recipes were about to visualized. Errortype: {except.GetType().ToString()} Errormessage: {except.Message}");
             }
         }
 
@@ -403,12 +403,12 @@ namespace DIEP_GUI
             catch (ArgumentException except)
             {
                 GiveVisualFeedback(false);
-                Logger.LogMessage(logLevel.ERR, $@"Error occurred while trying to change the RegNumb value: {except.ToString()}");
+                Logger.LogMessage(logLevel.Error, $@"Error occurred while trying to change the RegNumb value: {except.ToString()}");
             }
             catch (Exception except)
             {
                 GiveVisualFeedback(false);
-                Logger.LogMessage(logLevel.ERR, $@"Unknown error occurred while trying to change the RegNumb value. Errortype: {except.GetType().ToString()} Errormessage: {except.Message}");
+                Logger.LogMessage(logLevel.Error, $@"Unknown error occurred while trying to change the RegNumb value. Errortype: {except.GetType().ToString()} Errormessage: {except.Message}");
             }
         }
 
@@ -437,12 +437,12 @@ namespace DIEP_GUI
             catch (ArgumentException except)
             {
                 GiveVisualFeedback(false);
-                Logger.LogMessage(logLevel.ERR, $@"Error occurred while trying to change the write value: {except.ToString()}");
+                Logger.LogMessage(logLevel.Error, $@"Error occurred while trying to change the write value: {except.ToString()}");
             }
             catch (Exception except)
             {
                 GiveVisualFeedback(false);
-                Logger.LogMessage(logLevel.ERR, $@"Unknown error occurred while trying to change the write value. Errortype: {except.GetType().ToString()} Errormessage: {except.Message}");
+                Logger.LogMessage(logLevel.Error, $@"Unknown error occurred while trying to change the write value. Errortype: {except.GetType().ToString()} Errormessage: {except.Message}");
             }
         }
 
@@ -474,12 +474,12 @@ namespace DIEP_GUI
             catch (ArgumentException except)
             {
                 GiveVisualFeedback(false);
-                Logger.LogMessage(logLevel.ERR, $@"Error occured during AddCommand execution: {except.ToString()}");
+                Logger.LogMessage(logLevel.Error, $@"Error occured during AddCommand execution: {except.ToString()}");
             }
             catch (Exception except)
             {
                 GiveVisualFeedback(false);
-                Logger.LogMessage(logLevel.ERR, $@"Unknown error occured during AddCommand execution. Errortype: {except.GetType().ToString()} Errormessage: {except.Message}");
+                Logger.LogMessage(logLevel.Error, $@"Unknown error occured during AddCommand execution. Errortype: {except.GetType().ToString()} Errormessage: {except.Message}");
             }
         }
 
@@ -492,12 +492,12 @@ namespace DIEP_GUI
             catch (ArgumentException except)
             {
                 GiveVisualFeedback(false);
-                Logger.LogMessage(logLevel.ERR, $@"Error occured during save recipe execution: {except.ToString()}");
+                Logger.LogMessage(logLevel.Error, $@"Error occured during save recipe execution: {except.ToString()}");
             }
             catch (Exception except)
             {
                 GiveVisualFeedback(false);
-                Logger.LogMessage(logLevel.ERR, $@"Unknown error occured during save recipe execution. Errortype: {except.GetType().ToString()} Errormessage: {except.Message}");
+                Logger.LogMessage(logLevel.Error, $@"Unknown error occured during save recipe execution. Errortype: {except.GetType().ToString()} Errormessage: {except.Message}");
             }
         }
 
@@ -519,12 +519,12 @@ namespace DIEP_GUI
             catch (ArgumentException except)
             {
                 GiveVisualFeedback(false);
-                Logger.LogMessage(logLevel.ERR, $@"Error occured during delete command execution: {except.ToString()}");
+                Logger.LogMessage(logLevel.Error, $@"Error occured during delete command execution: {except.ToString()}");
             }
             catch (Exception except)
             {
                 GiveVisualFeedback(false);
-                Logger.LogMessage(logLevel.ERR, $@"Unknown error occured during delete command execution. Errortype: {except.GetType().ToString()} Errormessage: {except.Message}");
+                Logger.LogMessage(logLevel.Error, $@"Unknown error occured during delete command execution. Errortype: {except.GetType().ToString()} Errormessage: {except.Message}");
             }
         }
 
@@ -552,12 +552,12 @@ namespace DIEP_GUI
             catch (ArgumentException except)
             {
                 GiveVisualFeedback(false);
-                Logger.LogMessage(logLevel.ERR, $@"Error occured during load recipe execution: {except.ToString()}");
+                Logger.LogMessage(logLevel.Error, $@"Error occured during load recipe execution: {except.ToString()}");
             }
             catch (Exception except)
             {
                 GiveVisualFeedback(false);
-                Logger.LogMessage(logLevel.ERR, $@"Unknown error occured during load recipe execution. Errortype: {except.GetType().ToString()} Errormessage: {except.Message}");
+                Logger.LogMessage(logLevel.Error, $@"Unknown error occured during load recipe execution. Errortype: {except.GetType().ToString()} Errormessage: {except.Message}");
             }
         }
 
@@ -596,12 +596,12 @@ namespace DIEP_GUI
             catch (ArgumentException except)
             {
                 GiveVisualFeedback(false);
-                Logger.LogMessage(logLevel.ERR, $@"Error occured during add initialize recipes execution: {except.ToString()}");
+                Logger.LogMessage(logLevel.Error, $@"Error occured during add initialize recipes execution: {except.ToString()}");
             }
             catch (Exception except)
             {
                 GiveVisualFeedback(false);
-                Logger.LogMessage(logLevel.ERR, $@"Unknown error occured during add initialize recipes execution. Errortype: {except.GetType().ToString()} Errormessage: {except.Message}");
+                Logger.LogMessage(logLevel.Error, $@"Unknown error occured during add initialize recipes execution. Errortype: {except.GetType().ToString()} Errormessage: {except.Message}");
             }
         }
 
@@ -622,12 +622,12 @@ namespace DIEP_GUI
             catch (ArgumentException except)
             {
                 GiveVisualFeedback(false);
-                Logger.LogMessage(logLevel.ERR, $@"Error occured during delete initialize recipes execution: {except.ToString()}");
+                Logger.LogMessage(logLevel.Error, $@"Error occured during delete initialize recipes execution: {except.ToString()}");
             }
             catch (Exception except)
             {
                 GiveVisualFeedback(false);
-                Logger.LogMessage(logLevel.ERR, $@"Unknown error occured during delete initialize recipes execution. Errortype: {except.GetType().ToString()} Errormessage: {except.Message}");
+                Logger.LogMessage(logLevel.Error, $@"Unknown error occured during delete initialize recipes execution. Errortype: {except.GetType().ToString()} Errormessage: {except.Message}");
             }
         }
 
@@ -643,12 +643,12 @@ namespace DIEP_GUI
             catch (ArgumentException except)
             {
                 GiveVisualFeedback(false);
-                Logger.LogMessage(logLevel.ERR, $@"Error occured during recipe execution: {except.ToString()}");
+                Logger.LogMessage(logLevel.Error, $@"Error occured during recipe execution: {except.ToString()}");
             }
             catch (Exception except)
             {
                 GiveVisualFeedback(false);
-                Logger.LogMessage(logLevel.ERR, $@"Unknown error occured during recipe execution. Errortype: {except.GetType().ToString()} Errormessage: {except.Message}");
+                Logger.LogMessage(logLevel.Error, $@"Unknown error occured during recipe execution. Errortype: {except.GetType().ToString()} Errormessage: {except.Message}");
             }
         }
 
@@ -669,12 +669,12 @@ namespace DIEP_GUI
             catch (ArgumentException except)
             {
                 GiveVisualFeedback(false);
-                Logger.LogMessage(logLevel.ERR, $@"Error occured during add details execution: {except.ToString()}");
+                Logger.LogMessage(logLevel.Error, $@"Error occured during add details execution: {except.ToString()}");
             }
             catch (Exception except)
             {
                 GiveVisualFeedback(false);
-                Logger.LogMessage(logLevel.ERR, $@"Unknown error occured during add details execution. Errortype: {except.GetType().ToString()} Errormessage: {except.Message}");
+                Logger.LogMessage(logLevel.Error, $@"Unknown error occured during add details execution. Errortype: {except.GetType().ToString()} Errormessage: {except.Message}");
             }
         }
 
@@ -693,12 +693,12 @@ namespace DIEP_GUI
             catch (ArgumentException except)
             {
                 GiveVisualFeedback(false);
-                Logger.LogMessage(logLevel.ERR, $@"Error occured during delete details execution: {except.ToString()}");
+                Logger.LogMessage(logLevel.Error, $@"Error occured during delete details execution: {except.ToString()}");
             }
             catch (Exception except)
             {
                 GiveVisualFeedback(false);
-                Logger.LogMessage(logLevel.ERR, $@"Unknown error occured during delete details execution. Errortype: {except.GetType().ToString()} Errormessage: {except.Message}");
+                Logger.LogMessage(logLevel.Error, $@"Unknown error occured during delete details execution. Errortype: {except.GetType().ToString()} Errormessage: {except.Message}");
             }
         }
     }

@@ -33,7 +33,7 @@ namespace DIEP_GUI
             
  
             Logger.SetLogManager("Reduced_CommandHandler");
-            Logger.LogMessage(logLevel.Verbose,"Reduced_CommandHandler is going to be initialized");
+            Logger.LogMessage(logLevel.Debug,"Reduced_CommandHandler is going to be initialized");
 
             // The panel cannot work without a PHY selected in the application menu. The field
             // initialisers have already read SelectedPHY.PhyID, so a null selection fails there
@@ -44,7 +44,7 @@ namespace DIEP_GUI
             }
             InitializeComponent();
 
-            Logger.LogMessage(logLevel.Verbose,"CommandHandler is innitialized.");
+            Logger.LogMessage(logLevel.Debug,"CommandHandler is innitialized.");
                           
         }
 

@@ -55,9 +55,9 @@ namespace DIEP_GUI
         public Reduced_RecipeHandlingView()
         {
             Logger.SetLogManager("Reduced_RecipeHandler");
-            Logger.LogMessage(logLevel.info, "Reduced_RecipeHandler is going to be initialized");
+            Logger.LogMessage(logLevel.Info, "Reduced_RecipeHandler is going to be initialized");
             InitializeComponent();
-            Logger.LogMessage(logLevel.info, "Reduced_RecipeHandler is initialized");
+            Logger.LogMessage(logLevel.Info, "Reduced_RecipeHandler is initialized");
 
             try
             {
@@ -68,20 +68,20 @@ namespace DIEP_GUI
                 // recipe into this object.
                 _activeRecipe = new Recipe(_defaultPath, _activePHYID);
                 ExecuteAllInitializeRecipes();
-                Logger.LogMessage(logLevel.debug, "Initialize recipes are successfully executed.");
+                Logger.LogMessage(logLevel.Debug, "Initialize recipes are successfully executed.");
             }
             catch (ArgumentException ex)
             {
                 // When the constructor returns early, _activeRecipe may still be null, and later
                 // button handlers would then fail on it.
                 ErrorOccurred?.Invoke();
-                Logger.LogMessage(logLevel.error, String.Format("Error occurred during initialization of recipe handling view: {0}", ex.ToString()));
+                Logger.LogMessage(logLevel.Error, String.Format("Error occurred during initialization of recipe handling view: {0}", ex.ToString()));
                 return;
             }
             catch (Exception ex)
             {
                 ErrorOccurred?.Invoke();
-                Logger.LogMessage(logLevel.error, String.Format("Unknown error occurred during initialization of recipe handling view. Errortype: {0} Errormessage: {1}", ex.GetType().ToString(), ex.Message));
+                Logger.LogMessage(logLevel.Error, String.Format("Unknown error occurred during initialization of recipe handling view. Errortype: {0} Errormessage: {1}", ex.GetType().ToString(), ex.Message));
                 return;
             }
 
@@ -117,7 +117,7 @@ namespace DIEP_GUI
                 // No answer will come, so a running start-up chain ends here. The first command,
                 // if any, names the failing run.
                 _initializeRecipePointer = null;
-                Logger.LogMessage(logLevel.error, "While executing a recipe and sending the message " + _activeRecipe.RecipeFormatCommands.FirstOrDefault()?.Command.TransmissionMessage + " and error occured " + ex.Message);
+                Logger.LogMessage(logLevel.Error, "While executing a recipe and sending the message " + _activeRecipe.RecipeFormatCommands.FirstOrDefault()?.Command.TransmissionMessage + " and error occured " + ex.Message);
                 // May run off the UI thread, so the label is written through its Dispatcher.
                 LB_WriteValueError.Dispatcher.BeginInvoke(new Action(() =>
                 {
@@ -160,7 +160,7 @@ namespace DIEP_GUI
             }
             catch (Exception ex)
             {
-                Logger.LogMessage(logLevel.error, "While a recipe execution an error orrucerd while handling the received messages. " + ex.Message);
+                Logger.LogMessage(logLevel.Error, "While a recipe execution an error orrucerd while handling the received messages. " + ex.Message);
                 LB_WriteValueError.Dispatcher.BeginInvoke(new Action(() =>
                 {
                     LB_WriteValueError.Content = "Error while recipe execution";
@@ -226,7 +226,7 @@ namespace DIEP_GUI
             {
                 // The index and list are read again here. If the pointer or list caused the
                 // failure, this line throws out of the catch block as well. The chain ends here.
-                Logger.LogMessage(logLevel.error, "While switching to the next initial recipe " + _initialRecipes[(int)_initializeRecipePointer] + " an error occured: " + ex.Message);
+                Logger.LogMessage(logLevel.Error, "While switching to the next initial recipe " + _initialRecipes[(int)_initializeRecipePointer] + " an error occured: " + ex.Message);
                 _initializeRecipePointer = null;
             }
 
@@ -272,7 +272,7 @@ namespace DIEP_GUI
             catch (Exception ex)
             {
                 _initializeRecipePointer = null;
-                Logger.LogMessage(logLevel.error, "While starting the initial recipes an error occured: " + ex.Message);
+                Logger.LogMessage(logLevel.Error, "While starting the initial recipes an error occured: " + ex.Message);
             }
         }
         #endregion
@@ -298,13 +298,13 @@ namespace DIEP_GUI
             catch (ArgumentException ex)
             {
                 ErrorOccurred?.Invoke();
-                Logger.LogMessage(logLevel.error, String.Format("Error occured while initialize recipes were about to visualized: {0}", ex.ToString()));
+                Logger.LogMessage(logLevel.Error, String.Format("Error occured while initialize recipes were about to visualized: {0}", ex.ToString()));
                 return;
             }
             catch (Exception ex)
             {
                 ErrorOccurred?.Invoke();
-                Logger.LogMessage(logLevel.error, String.Format("Unknown error occured while initialize recipes were about to visualized. Errortype: {0} Errormessage: {1}", ex.GetType().ToString(), ex.Message));
+                Logger.LogMessage(logLevel.Error, String.Format("Unknown error occured while initialize recipes were about to visualized. Errortype: {0} Errormessage: {1}", ex.GetType().ToString(), ex.Message));
                 return;
             }
 
@@ -382,13 +382,13 @@ namespace DIEP_GUI
                 // handlers.
                 ErrorOccurred();
                 Lb_ErrorMessages.Content = ex.Message;
-                Logger.LogMessage(logLevel.error, String.Format("Error occurred while trying to change the RegNumb value: {0}", ex.ToString()));
+                Logger.LogMessage(logLevel.Error, String.Format("Error occurred while trying to change the RegNumb value: {0}", ex.ToString()));
                 return;
             }
             catch (Exception ex)
             {
                 ErrorOccurred();
-                Logger.LogMessage(logLevel.error, String.Format("Unknown error occurred while trying to change the RegNumb value. Errortype: {0} Errormessage: {1}", ex.GetType().ToString(), ex.Message));
+                Logger.LogMessage(logLevel.Error, String.Format("Unknown error occurred while trying to change the RegNumb value. Errortype: {0} Errormessage: {1}", ex.GetType().ToString(), ex.Message));
                 return;
             }
 
@@ -417,13 +417,13 @@ namespace DIEP_GUI
             {
                 Lb_ErrorMessages.Content = ex.Message;
                 ErrorOccurred();
-                Logger.LogMessage(logLevel.error, String.Format("Error occurred while trying to change the write value: {0}", ex.ToString()));
+                Logger.LogMessage(logLevel.Error, String.Format("Error occurred while trying to change the write value: {0}", ex.ToString()));
                 return;
             }
             catch (Exception ex)
             {
                 ErrorOccurred();
-                Logger.LogMessage(logLevel.error, String.Format("Unknown error occurred while trying to change the write value. Errortype: {0} Errormessage: {1}", ex.GetType().ToString(), ex.Message));
+                Logger.LogMessage(logLevel.Error, String.Format("Unknown error occurred while trying to change the write value. Errortype: {0} Errormessage: {1}", ex.GetType().ToString(), ex.Message));
                 return;
             }
 
@@ -464,13 +464,13 @@ namespace DIEP_GUI
             catch (ArgumentException ex)
             {
                 ErrorOccurred();
-                Logger.LogMessage(logLevel.error, String.Format("Error occured during AddCommand execution: {0}", ex.ToString()));
+                Logger.LogMessage(logLevel.Error, String.Format("Error occured during AddCommand execution: {0}", ex.ToString()));
                 return;
             }
             catch (Exception ex)
             {
                 ErrorOccurred();
-                Logger.LogMessage(logLevel.error, String.Format("Unknown error occured during AddCommand execution. Errortype: {0} Errormessage: {1}", ex.GetType().ToString(), ex.Message));
+                Logger.LogMessage(logLevel.Error, String.Format("Unknown error occured during AddCommand execution. Errortype: {0} Errormessage: {1}", ex.GetType().ToString(), ex.Message));
                 return;
             }
 
@@ -485,13 +485,13 @@ namespace DIEP_GUI
             catch (ArgumentException ex)
             {
                 ErrorOccurred();
-                Logger.LogMessage(logLevel.error, String.Format("Error occured during save recipe execution: {0}", ex.ToString()));
+                Logger.LogMessage(logLevel.Error, String.Format("Error occured during save recipe execution: {0}", ex.ToString()));
                 return;
             }
             catch (Exception ex)
             {
                 ErrorOccurred();
-                Logger.LogMessage(logLevel.error, String.Format("Unknown error occured during save recipe execution. Errortype: {0} Errormessage: {1}", ex.GetType().ToString(), ex.Message));
+                Logger.LogMessage(logLevel.Error, String.Format("Unknown error occured during save recipe execution. Errortype: {0} Errormessage: {1}", ex.GetType().ToString(), ex.Message));
                 return;
             }
 
@@ -517,13 +517,13 @@ namespace DIEP_GUI
             catch (ArgumentException ex)
             {
                 ErrorOccurred();
-                Logger.LogMessage(logLevel.error, String.Format("Error occured during delete command execution: {0}", ex.ToString()));
+                Logger.LogMessage(logLevel.Error, String.Format("Error occured during delete command execution: {0}", ex.ToString()));
                 return;
             }
             catch (Exception ex)
             {
                 ErrorOccurred();
-                Logger.LogMessage(logLevel.error, String.Format("Unknown error occured during delete command execution. Errortype: {0} Errormessage: {1}", ex.GetType().ToString(), ex.Message));
+                Logger.LogMessage(logLevel.Error, String.Format("Unknown error occured during delete command execution. Errortype: {0} Errormessage: {1}", ex.GetType().ToString(), ex.Message));
                 return;
             }
 
@@ -565,13 +565,13 @@ namespace DIEP_GUI
             catch (ArgumentException ex)
             {
                 ErrorOccurred();
-                Logger.LogMessage(logLevel.error, String.Format("Error occured during load recipe execution: {0}", ex.ToString()));
+                Logger.LogMessage(logLevel.Error, String.Format("Error occured during load recipe execution: {0}", ex.ToString()));
                 return;
             }
             catch (Exception ex)
             {
                 ErrorOccurred();
-                Logger.LogMessage(logLevel.error, String.Format("Unknown error occured during load recipe execution. Errortype: {0} Errormessage: {1}", ex.GetType().ToString(), ex.Message));
+                Logger.LogMessage(logLevel.Error, String.Format("Unknown error occured during load recipe execution. Errortype: {0} Errormessage: {1}", ex.GetType().ToString(), ex.Message));
                 return;
             }
         }
@@ -628,13 +628,13 @@ namespace DIEP_GUI
             catch (ArgumentException ex)
             {
                 ErrorOccurred();
-                Logger.LogMessage(logLevel.error, String.Format("Error occured during add initialize recipes execution: {0}", ex.ToString()));
+                Logger.LogMessage(logLevel.Error, String.Format("Error occured during add initialize recipes execution: {0}", ex.ToString()));
                 return;
             }
             catch (Exception ex)
             {
                 ErrorOccurred();
-                Logger.LogMessage(logLevel.error, String.Format("Unknown error occured during add initialize recipes execution. Errortype: {0} Errormessage: {1}", ex.GetType().ToString(), ex.Message));
+                Logger.LogMessage(logLevel.Error, String.Format("Unknown error occured during add initialize recipes execution. Errortype: {0} Errormessage: {1}", ex.GetType().ToString(), ex.Message));
                 return;
             }
 
@@ -659,13 +659,13 @@ namespace DIEP_GUI
                 catch (ArgumentException ex)
                 {
                     ErrorOccurred();
-                    Logger.LogMessage(logLevel.error, String.Format("Error occured during delete initialize recipes execution: {0}", ex.ToString()));
+                    Logger.LogMessage(logLevel.Error, String.Format("Error occured during delete initialize recipes execution: {0}", ex.ToString()));
                     return;
                 }
                 catch (Exception ex)
                 {
                     ErrorOccurred();
-                    Logger.LogMessage(logLevel.error, String.Format("Unknown error occured during delete initialize recipes execution. Errortype: {0} Errormessage: {1}", ex.GetType().ToString(), ex.Message));
+                    Logger.LogMessage(logLevel.Error, String.Format("Unknown error occured during delete initialize recipes execution. Errortype: {0} Errormessage: {1}", ex.GetType().ToString(), ex.Message));
                     return;
                 }
             }
@@ -686,13 +686,13 @@ namespace DIEP_GUI
             catch(ArgumentException ex)
             {
                 ErrorOccurred();
-                Logger.LogMessage(logLevel.error, String.Format("Error occured during recipe execution: {0}", ex.ToString()));
+                Logger.LogMessage(logLevel.Error, String.Format("Error occured during recipe execution: {0}", ex.ToString()));
                 return;
             }
             catch (Exception ex)
             {
                 ErrorOccurred();
-                Logger.LogMessage(logLevel.error, String.Format("Unknown error occured during recipe execution. Errortype: {0} Errormessage: {1}", ex.GetType().ToString(), ex.Message));
+                Logger.LogMessage(logLevel.Error, String.Format("Unknown error occured during recipe execution. Errortype: {0} Errormessage: {1}", ex.GetType().ToString(), ex.Message));
                 return;
             }
 
@@ -718,13 +718,13 @@ namespace DIEP_GUI
             catch (ArgumentException ex)
             {
                 ErrorOccurred();
-                Logger.LogMessage(logLevel.error, String.Format("Error occured during add details execution: {0}", ex.ToString()));
+                Logger.LogMessage(logLevel.Error, String.Format("Error occured during add details execution: {0}", ex.ToString()));
                 return;
             }
             catch (Exception ex)
             {
                 ErrorOccurred();
-                Logger.LogMessage(logLevel.error, String.Format("Unknown error occured during add details execution. Errortype: {0} Errormessage: {1}", ex.GetType().ToString(), ex.Message));
+                Logger.LogMessage(logLevel.Error, String.Format("Unknown error occured during add details execution. Errortype: {0} Errormessage: {1}", ex.GetType().ToString(), ex.Message));
                 return;
             }
 
@@ -745,13 +745,13 @@ namespace DIEP_GUI
             catch (ArgumentException ex)
             {
                 ErrorOccurred();
-                Logger.LogMessage(logLevel.error, String.Format("Error occured during delete details execution: {0}", ex.ToString()));
+                Logger.LogMessage(logLevel.Error, String.Format("Error occured during delete details execution: {0}", ex.ToString()));
                 return;
             }
             catch (Exception ex)
             {
                 ErrorOccurred();
-                Logger.LogMessage(logLevel.error, String.Format("Unknown error occured during delete details execution. Errortype: {0} Errormessage: {1}", ex.GetType().ToString(), ex.Message));
+                Logger.LogMessage(logLevel.Error, String.Format("Unknown error occured during delete details execution. Errortype: {0} Errormessage: {1}", ex.GetType().ToString(), ex.Message));
                 return;
             }
 

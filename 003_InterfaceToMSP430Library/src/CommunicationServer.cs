@@ -108,7 +108,7 @@ namespace InterfaceToMSP430Library
                 }
                 catch (Exception ex)
                 {
-                    Logger.LogMessage(logLevel.ERR, ex.Message);
+                    Logger.LogMessage(logLevel.Error, ex.Message);
                     // Throttles the retry after an error.
                     Thread.Sleep(500);
                 }
@@ -127,13 +127,13 @@ namespace InterfaceToMSP430Library
                     _commandList.Add(newCommand);
                     if (_waiting)
                     {
-                        Logger.LogMessage(logLevel.MSGDET, "In Server: Waiting released by command: " + newCommand.GetType().ToString());
+                        Logger.LogMessage(logLevel.Debug, "In Server: Waiting released by command: " + newCommand.GetType().ToString());
                         synchBlock.Set();
                     }
                 }
                 catch (Exception ex)
                 {
-                    Logger.LogMessage(logLevel.ERR, "Error occured while adding a command to the command queue: " + ex.Message);
+                    Logger.LogMessage(logLevel.Error, "Error occured while adding a command to the command queue: " + ex.Message);
                 }
             }
         }
@@ -152,13 +152,13 @@ namespace InterfaceToMSP430Library
                     _commandList.Add(newCommand);
                     if (_waiting)
                     {
-                        Logger.LogMessage(logLevel.MSGDET, "In Server: Waiting released by command: " + newCommand.GetType().ToString());
+                        Logger.LogMessage(logLevel.Debug, "In Server: Waiting released by command: " + newCommand.GetType().ToString());
                         synchBlock.Set();
                     }
                 }
                 catch (Exception ex)
                 {
-                    Logger.LogMessage(logLevel.ERR, "Error occured while adding a command with opriority to the command queue: " + ex.Message);
+                    Logger.LogMessage(logLevel.Error, "Error occured while adding a command with opriority to the command queue: " + ex.Message);
                 }
             }
         }
@@ -172,9 +172,9 @@ namespace InterfaceToMSP430Library
                     // An empty queue is only logged; the indexing below then throws and the catch
                     // clears the list.
                     if (_commandList.Count == 0)
-                        Logger.LogMessage(logLevel.ERR, "Entered the command handling section without any command in the queue.");
+                        Logger.LogMessage(logLevel.Error, "Entered the command handling section without any command in the queue.");
                     else
-                        Logger.LogMessage(logLevel.MSGDET, "0) Executing next command: " + _commandList[0].GetType().ToString() + ".");
+                        Logger.LogMessage(logLevel.Debug, "0) Executing next command: " + _commandList[0].GetType().ToString() + ".");
 
                     // The command is removed only after Execute returns, so it stays at index 0
                     // while it runs and an exception discards it together with the rest of the
@@ -186,7 +186,7 @@ namespace InterfaceToMSP430Library
                 {
                     // On failure the whole queue is cleared, not just the failed command.
                     _commandList.Clear();
-                    Logger.LogMessage(logLevel.ERR, "While executing a command this error occured: " + ex.Message + "\n The command list gets cleared.");
+                    Logger.LogMessage(logLevel.Error, "While executing a command this error occured: " + ex.Message + "\n The command list gets cleared.");
                 }
             }
         }
@@ -206,7 +206,7 @@ namespace InterfaceToMSP430Library
         /// </summary>
         public static ICommunicationServer GetServerInstance()
         {
-            Logger.LogMessage(logLevel.MSGDET, "Communicationserver Instance requested");
+            Logger.LogMessage(logLevel.Debug, "Communicationserver Instance requested");
             if (INSTANCE != null)
                 return INSTANCE;
             else

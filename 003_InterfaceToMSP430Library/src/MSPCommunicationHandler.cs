@@ -85,19 +85,19 @@ namespace InterfaceToMSP430Library
                 if (_newMessage) //Neccesary to avoid Message execution by timeout due to Race Condition
                 {
                     _newMessage = false;
-                    Logger.LogMessage(logLevel.MSGDET, "7b/5a) MSPResponseHandler received: " + mspAnswer + " with state: " + success.ToString());
+                    Logger.LogMessage(logLevel.Debug, "7b/5a) MSPResponseHandler received: " + mspAnswer + " with state: " + success.ToString());
                     _messanger.responseRecived -= MSPResponseHandler;
-                    Logger.LogMessage(logLevel.MSGDET, "8b/6a) MSPResponseHandler Callback is disconnected.");
+                    Logger.LogMessage(logLevel.Debug, "8b/6a) MSPResponseHandler Callback is disconnected.");
 
                     if (success)
                     {
                         // Only a successful response stops the timeout wait; failures leave it to
                         // expire.
                         _timeoutResetEvent.Set();
-                        Logger.LogMessage(logLevel.MSGDET, "10b) Timeoutthread gets aborted");
+                        Logger.LogMessage(logLevel.Debug, "10b) Timeoutthread gets aborted");
                     }
 
-                    Logger.LogMessage(logLevel.MSGDET, "NewMessage: " + _newMessage.ToString() + "; Success: " + success.ToString() + "; Timer status: " + _timerTask?.Status.ToString());
+                    Logger.LogMessage(logLevel.Debug, "NewMessage: " + _newMessage.ToString() + "; Success: " + success.ToString() + "; Timer status: " + _timerTask?.Status.ToString());
 
                     // Cleared before the call, so a late duplicate cannot invoke the same callback
                     // twice, and the callback of a message sent from within it is kept.
@@ -106,7 +106,7 @@ namespace InterfaceToMSP430Library
                     if (callBack != null)
                         callBack(success, mspAnswer);
                     else
-                        Logger.LogMessage(logLevel.ERR, "Message " + mspAnswer + " has been received, even when no callback was assigned");
+                        Logger.LogMessage(logLevel.Error, "Message " + mspAnswer + " has been received, even when no callback was assigned");
 
                 }
             }
@@ -137,7 +137,7 @@ namespace InterfaceToMSP430Library
             _messanger.responseRecived += MSPResponseHandler;
             // Cleared before sending so the timeout task treats the outcome as still open.
             _messanger._timeOutOccured[0] = null;
-            Logger.LogMessage(logLevel.MSGDET, "2) MSPResponseHandler Callback connected. Send Message " + message);
+            Logger.LogMessage(logLevel.Debug, "2) MSPResponseHandler Callback connected. Send Message " + message);
 
             _messanger.WriteMessage(message);
 

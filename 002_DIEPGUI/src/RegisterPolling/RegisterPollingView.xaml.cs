@@ -327,7 +327,7 @@ namespace DIEP_GUI.RegisterPolling
             {
                 // Errors are logged and not shown, so the LED and label keep their previous state
                 // when parsing fails.
-                Logger.LogMessage(logLevel.ERROR, "In the change of an address value in Register polling caused the following exception: " + ex.Message);
+                Logger.LogMessage(logLevel.Error, "In the change of an address value in Register polling caused the following exception: " + ex.Message);
             }
         }
 
@@ -413,7 +413,7 @@ namespace DIEP_GUI.RegisterPolling
             }
             catch (Exception ex)
             {
-                Logger.LogMessage(logLevel.ERROR, "Adjusting the filtered value caused the exception: " + ex.Message);
+                Logger.LogMessage(logLevel.Error, "Adjusting the filtered value caused the exception: " + ex.Message);
             }
         }
 
@@ -531,7 +531,7 @@ namespace DIEP_GUI.RegisterPolling
             }
             catch (Exception ex)
             {
-                Logger.LogMessage(logLevel.ERROR, "Loading a script caused the exception: " + ex.Message);
+                Logger.LogMessage(logLevel.Error, "Loading a script caused the exception: " + ex.Message);
             }
         }
 

@@ -50,7 +50,7 @@ namespace InterfaceToMSP430Library.SerialportInteraction
         private SerialportCommunication()
         {
             CoreLibrary.Logger.SetLogManager("SerialportCommunication");
-            CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.DEBUG, "SerialCommunication initialized");
+            CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.Debug, "SerialCommunication initialized");
 
             _serialPort = new SerialPort();
         }
@@ -104,9 +104,9 @@ namespace InterfaceToMSP430Library.SerialportInteraction
 
                         // Appended, because one reply can arrive over several DataReceived events.
                         _mspResponse += sp.ReadExisting();
-                        CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.TRACE, "4b) SerialPort received: " + _mspResponse);
+                        CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.Debug, "4b) SerialPort received: " + _mspResponse);
 
-                        CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.TRACE, string.Format("5b) SerialPort Bytes left to read: {0}", sp.BytesToRead));
+                        CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.Debug, string.Format("5b) SerialPort Bytes left to read: {0}", sp.BytesToRead));
 
                         if (_waitForEOMString)
                         {
@@ -118,12 +118,12 @@ namespace InterfaceToMSP430Library.SerialportInteraction
                                 {
                                     _timeOutOccured[0] = false;
                                     responseRecived.Invoke(true, _mspResponse);
-                                    CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.TRACE, "6b) Serialport: callback event exectued");
+                                    CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.Debug, "6b) Serialport: callback event exectued");
                                 }
                             }
                             else
                             {
-                                CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.TRACE, "Answer didn't contain the EOM content: " + _mspResponse);
+                                CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.Debug, "Answer didn't contain the EOM content: " + _mspResponse);
                             }
                         }
                         else
@@ -134,7 +134,7 @@ namespace InterfaceToMSP430Library.SerialportInteraction
                                 // kept for GetActiveRead.
                                 _timeOutOccured[0] = false;
                                 responseRecived.Invoke(true, _mspResponse);
-                                CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.TRACE, "6b) Serialport: callback event exectued");
+                                CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.Debug, "6b) Serialport: callback event exectued");
                             }
                         }
                     }
@@ -143,7 +143,7 @@ namespace InterfaceToMSP430Library.SerialportInteraction
             }
             catch (Exception ex)
             {
-                CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.ERROR, ex.Message);
+                CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.Error, ex.Message);
             }
             finally
             {
@@ -172,7 +172,7 @@ namespace InterfaceToMSP430Library.SerialportInteraction
             }
             catch (Exception ex)
             {
-                CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.ERROR, ex.Message);
+                CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.Error, ex.Message);
             }
         }
         internal string GetActiveRead()
@@ -204,10 +204,10 @@ namespace InterfaceToMSP430Library.SerialportInteraction
                 // failed Open is removed first.
                 _serialPort.DataReceived -= new System.IO.Ports.SerialDataReceivedEventHandler(PublishSerialportResponse);
                 _serialPort.DataReceived += new System.IO.Ports.SerialDataReceivedEventHandler(PublishSerialportResponse);
-                CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.TRACE, "Serialport callback is logged.");
+                CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.Debug, "Serialport callback is logged.");
 
                 _serialPort.Open();
-                CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.TRACE, "Serialport is open");
+                CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.Debug, "Serialport is open");
 
                 return _serialPort.IsOpen;
             }
@@ -224,10 +224,10 @@ namespace InterfaceToMSP430Library.SerialportInteraction
         public void CloseConnection()
         {
             _serialPort.DataReceived -= new System.IO.Ports.SerialDataReceivedEventHandler(PublishSerialportResponse);
-            CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.TRACE, "Serialport callback is disconneted");
+            CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.Debug, "Serialport callback is disconneted");
 
             _serialPort.Close();
-            CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.TRACE, "Serialport is close");
+            CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.Debug, "Serialport is close");
 
         }
 
@@ -239,7 +239,7 @@ namespace InterfaceToMSP430Library.SerialportInteraction
             _serialPort.ReadExisting();
             _mspResponse = "";
             _timeOutOccured[0] = null;
-            CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.TRACE, "3b) In SerialportComm: Send message " + commando);
+            CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.Debug, "3b) In SerialportComm: Send message " + commando);
 
             _serialPort.Write(commando);
         }

@@ -53,7 +53,7 @@ namespace InterfaceToMSP430Library.ServerCommandos
                 }
                 else
                 {
-                    CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.eInfo, "The Device on COM port " + _currentCOMPort.PortName + " did not answer.");
+                    CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.Info, "The Device on COM port " + _currentCOMPort.PortName + " did not answer.");
                 }
 
                 // Releases the WaitOne in Execute after any answer or timeout; the catch below
@@ -62,7 +62,7 @@ namespace InterfaceToMSP430Library.ServerCommandos
             }
             catch (Exception e)
             {
-                CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.eError, "While analysing the response: " + message + " of COM port: " + _currentCOMPort.PortName + ", this error occured: " + e.Message);
+                CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.Error, "While analysing the response: " + message + " of COM port: " + _currentCOMPort.PortName + ", this error occured: " + e.Message);
                 synchBlock.Set();
             }
         }
@@ -71,14 +71,14 @@ namespace InterfaceToMSP430Library.ServerCommandos
         {
             string relevantDeviceIdentificationAnswer = "Board";
             string receivedMessage = response;
-            CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.eTrace, "Device response: " + response);
+            CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.Debug, "Device response: " + response);
             // Both checks test for the empty string; any non-empty answer goes on to the line
             // checks.
             if (receivedMessage != string.Empty && receivedMessage != "")
             {
                 if (!receivedMessage.Contains(_endOfLineChar.ToString()))
                 {
-                    CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.eTrace, "Devices answer does not contain multiple lines, seperated with \\n. Close connection.");
+                    CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.Debug, "Devices answer does not contain multiple lines, seperated with \\n. Close connection.");
                     return;
                 }
 
@@ -89,7 +89,7 @@ namespace InterfaceToMSP430Library.ServerCommandos
                 string firstLine = mspMessages[0];
                 if (!firstLine.Contains(_toppicToContentDelimitter.ToString()))
                 {
-                    CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.eTrace, string.Format("The first line of the devices answer does not contain the delimitter \"{0}\". Close connection", _toppicToContentDelimitter));
+                    CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.Debug, string.Format("The first line of the devices answer does not contain the delimitter \"{0}\". Close connection", _toppicToContentDelimitter));
                     return;
                 }
 
@@ -98,7 +98,7 @@ namespace InterfaceToMSP430Library.ServerCommandos
                 // Spaces are stripped before the comparison, so " Board " also matches.
                 if (seperatedMSPMessageFirstLine[0].Replace(" ", "") != relevantDeviceIdentificationAnswer)
                 {
-                    CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.eTrace, "First word of the first line from the devices answer does not correspond with the identification criteria: " + relevantDeviceIdentificationAnswer + ". Close connection");
+                    CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.Debug, "First word of the first line from the devices answer does not correspond with the identification criteria: " + relevantDeviceIdentificationAnswer + ". Close connection");
                     return;
                 }
 
@@ -106,7 +106,7 @@ namespace InterfaceToMSP430Library.ServerCommandos
             }
             else
             {
-                CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.eTrace, "Empty response.");
+                CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.Debug, "Empty response.");
             }
         }
 
@@ -118,7 +118,7 @@ namespace InterfaceToMSP430Library.ServerCommandos
             if (seperatedFirstLine.Length == 2)
             {
                 mspBoardName = seperatedFirstLine[1];
-                CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.eTrace, "Board name: " + mspBoardName);
+                CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.Debug, "Board name: " + mspBoardName);
             }
             else
             {
@@ -129,7 +129,7 @@ namespace InterfaceToMSP430Library.ServerCommandos
             double? softwareRev = FindSoftwareVersionInMSPAnswer(mspAnswer, out errorMessage);
             if (softwareRev != null)
             {
-                CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.eTrace, string.Format("SW Version: {0}", softwareRev.Value));
+                CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.Debug, string.Format("SW Version: {0}", softwareRev.Value));
                 // Returns null below the factory minimum, for example 2.4 against 2.5. Such boards
                 // go into the progress text rather than the device list.
                 IMSPAPI mspDevice = MSPAPIFactory.CreateMSPAPI(softwareRev.Value);
@@ -143,18 +143,18 @@ namespace InterfaceToMSP430Library.ServerCommandos
                         _identifiedMSPDevices.Add(device);
                     } else
                     {
-                        CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.eTrace, collectionError);
+                        CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.Debug, collectionError);
                     }
                 }
                 else
                 {
                     _progressDescription += string.Format("The Software version of {0} is lower the the minimal version: {1} and can't be considered furthermore.\n", _currentCOMPort.PortName, MSPAPIFactory._minimumSoftwareVersion);
-                    CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.eTrace, string.Format("The software version {0} has no fitting API. The Software needs at least Version: {1}. Close Connection.", softwareRev, MSPAPIFactory._minimumSoftwareVersion));
+                    CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.Debug, string.Format("The software version {0} has no fitting API. The Software needs at least Version: {1}. Close Connection.", softwareRev, MSPAPIFactory._minimumSoftwareVersion));
                 }
             }
             else
             {
-                CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.eError, errorMessage);
+                CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.Error, errorMessage);
             }
         }
 
@@ -196,7 +196,7 @@ namespace InterfaceToMSP430Library.ServerCommandos
             try
             {
                 _devInfos.GenerateComPortInfos();
-                CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.eTrace, string.Format("{0} devices detected", _devInfos.ComPortInfo.Count));
+                CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.Debug, string.Format("{0} devices detected", _devInfos.ComPortInfo.Count));
                 List<ComPort> foundPorts = _devInfos.ComPortInfo;
                 if(foundPorts.Count == 0)
                 {
@@ -216,7 +216,7 @@ namespace InterfaceToMSP430Library.ServerCommandos
                         // for this port's own answers.
                         synchBlock.Reset();
                         _currentCOMPort = comPort;
-                        CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.eTrace, "Checking COM port " + _currentCOMPort.PortName);
+                        CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.Debug, "Checking COM port " + _currentCOMPort.PortName);
                         h.OpenConnection(comPort);
 
                         // The unlock answer is only awaited, not checked. Identification follows
@@ -233,7 +233,7 @@ namespace InterfaceToMSP430Library.ServerCommandos
                         synchBlock.WaitOne();
                     } catch (Exception e)
                     {
-                        CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.eError, "While checking a COM port device, this error occured: " + e.Message);
+                        CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.Error, "While checking a COM port device, this error occured: " + e.Message);
                     }
                     finally
                     {
@@ -249,7 +249,7 @@ namespace InterfaceToMSP430Library.ServerCommandos
             }
             catch (Exception e)
             {
-                CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.eError, "While executing GetAllMSPDevicesCommand this error occured: " + e.Message);
+                CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.Error, "While executing GetAllMSPDevicesCommand this error occured: " + e.Message);
                 _callBack.Invoke(false, null, "An error occured.");
             }
 

@@ -33,7 +33,7 @@ namespace InterfaceToMSP430Library.ServerCommandos
             }
             catch (Exception e)
             {
-                CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.eError, "While executing GetAllPossibleComportsCommand this error occured: " + e.Message);
+                CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.Error, "While executing GetAllPossibleComportsCommand this error occured: " + e.Message);
                 _callBack.Invoke(false, null);
             }            
         }

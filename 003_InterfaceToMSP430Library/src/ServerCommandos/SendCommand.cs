@@ -42,7 +42,7 @@ namespace InterfaceToMSP430Library.ServerCommandos
                 _allAnswers = new List<string>();
                 foreach (USBTransmissionFormat message in _messages)
                 {
-                    CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.eTrace, "1) Send message " + message.TransmissionMessage);
+                    CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.Debug, "1) Send message " + message.TransmissionMessage);
                     // Each message waits for its own answer before the next is written, which
                     // keeps the answers in order with the messages.
                     synchBlock.Reset();
@@ -62,7 +62,7 @@ namespace InterfaceToMSP430Library.ServerCommandos
             }
             catch (Exception e)
             {
-                CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.eError, "While executing SendReadCommand this error occurred: " + e.Message);
+                CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.Error, "While executing SendReadCommand this error occurred: " + e.Message);
                 if (_singleStringCallback != null)
                 {
                     _singleStringCallback(false, null);
@@ -79,12 +79,12 @@ namespace InterfaceToMSP430Library.ServerCommandos
             if (success)
             {
                 _allAnswers.Add(mspResponse);
-                CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.eTrace, "11b) In read command: Waiting released by response: " + mspResponse);
+                CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.Debug, "11b) In read command: Waiting released by response: " + mspResponse);
             }
             else
             {
                 _allAnswers.Add("Timeout");
-                CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.eTrace, "7a) In read command: Waiting released by response: " + mspResponse);
+                CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.Debug, "7a) In read command: Waiting released by response: " + mspResponse);
             }
             synchBlock.Set();
         }

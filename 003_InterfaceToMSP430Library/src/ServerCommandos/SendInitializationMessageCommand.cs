@@ -70,7 +70,7 @@ namespace InterfaceToMSP430Library.ServerCommandos
 
             var board = response;
 
-            CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.TRACE, "Device response: " + response);
+            CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.Debug, "Device response: " + response);
             if (board != String.Empty && board != "")
             {
                 if (board.Contains(_endOfLineChar.ToString()))
@@ -93,16 +93,16 @@ namespace InterfaceToMSP430Library.ServerCommandos
                             ExtractMSPInformation(seperatedFirstLine, mspAnswer);
                         }
                         else
-                            CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.TRACE, "First word of the first line from the devices answer does not correspond with the identification criteria: " + mspIdentificationCriteria + ". Close connection");
+                            CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.Debug, "First word of the first line from the devices answer does not correspond with the identification criteria: " + mspIdentificationCriteria + ". Close connection");
                     }
                     else
-                        CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.TRACE, string.Format("The first line of the devices answer does not contain the delimitter {0}. Close connection", _toppicToContentDelimitter));
+                        CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.Debug, string.Format("The first line of the devices answer does not contain the delimitter {0}. Close connection", _toppicToContentDelimitter));
                 }
                 else
-                    CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.TRACE, "Devices answer does not contain multiple lines, seperated with \\n. Close connection.");
+                    CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.Debug, "Devices answer does not contain multiple lines, seperated with \\n. Close connection.");
             } //Connection gets closed by the callback
             else
-                CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.TRACE, "Empty response.");
+                CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.Debug, "Empty response.");
         }
 
         private void ExtractMSPInformation(string[] seperatedFirstLine, string[] mspAnswer)
@@ -113,13 +113,13 @@ namespace InterfaceToMSP430Library.ServerCommandos
             if (seperatedFirstLine.Length == 2)
             {
                 boardName = seperatedFirstLine[1];
-                CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.TRACE, "Board name: " + boardName);
+                CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.Debug, "Board name: " + boardName);
             }
             var softwareVersion = FindSoftwareVersionInMSPAnswer(mspAnswer, out string errorMessage);
             if (softwareVersion != null)
             {
 
-                CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.TRACE, string.Format("SW Version: {0}", softwareVersion.Value));
+                CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.Debug, string.Format("SW Version: {0}", softwareVersion.Value));
 
                 // The API is chosen by software version; a null result means the version is not
                 // supported.
@@ -131,13 +131,13 @@ namespace InterfaceToMSP430Library.ServerCommandos
                         _foundMSPDevice = new MSPDevice(_selectedCOMPort, boardName, neededAPI, neededAPI.DeviceInfos, neededAPI.ExtractedPHYs);
                     }
                     else
-                        CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.TRACE, creationError);
+                        CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.Debug, creationError);
                 }
                 else
-                    CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.TRACE, string.Format("The software version {0} has no fitting API. The Software needs at least Version: {1}. Close Connection.", softwareVersion, MSPAPIFactory._minimumSoftwareVersion));
+                    CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.Debug, string.Format("The software version {0} has no fitting API. The Software needs at least Version: {1}. Close Connection.", softwareVersion, MSPAPIFactory._minimumSoftwareVersion));
             }
             else
-                CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.ERROR, errorMessage);
+                CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.Error, errorMessage);
         }
 
         private double? FindSoftwareVersionInMSPAnswer(string[] mspAnswer, out string errorMessage)
