@@ -53,8 +53,8 @@ namespace CoreLibrary.Serialization
             {
                 writeFile = XmlWriter.Create(new FileStream(this._path, FileMode.Create),
                     new XmlWriterSettings { Indent = true, IndentChars = "    ", CloseOutput = true });
-                var serializer1 = new DataContractSerializer(typeof(T));
-                serializer1.WriteObject(writeFile, rootObjekt);
+                var serializer = new DataContractSerializer(typeof(T));
+                serializer.WriteObject(writeFile, rootObjekt);
             }
             finally
             {
@@ -70,16 +70,16 @@ namespace CoreLibrary.Serialization
             CheckPathExistence();
             CheckFileExistence();
 
-            XmlReader writeFile = null;
+            XmlReader readFile = null;
             try
             {
-                writeFile = XmlReader.Create(Path);
+                readFile = XmlReader.Create(Path);
                 var deserializer = new DataContractSerializer(typeof(T));
-                return (T)deserializer.ReadObject(writeFile);
+                return (T)deserializer.ReadObject(readFile);
             }
             finally
             {
-                writeFile?.Close();
+                readFile?.Close();
             }
         }
     }
