@@ -328,7 +328,7 @@ namespace InterfaceToMSP430Library
 
         public override void Execute()
         {
-            h.EndPolling(stopString);
+            messanger.EndPolling(stopString);
         }
     }
 }

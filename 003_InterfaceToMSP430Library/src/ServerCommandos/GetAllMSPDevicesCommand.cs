@@ -70,13 +70,10 @@ namespace InterfaceToMSP430Library.ServerCommandos
         private void IdentifyMSP(string response)
         {
             string relevantDeviceIdentificationAnswer = "Board";
-            string receivedMessage = response;
             CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.Debug, "Device response: " + response);
-            // Both checks test for the empty string; any non-empty answer goes on to the line
-            // checks.
-            if (receivedMessage != string.Empty && receivedMessage != "")
+            if (response != string.Empty)
             {
-                if (!receivedMessage.Contains(_endOfLineChar.ToString()))
+                if (!response.Contains(_endOfLineChar.ToString()))
                 {
                     CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.Debug, "Devices answer does not contain multiple lines, seperated with \\n. Close connection.");
                     return;
@@ -84,7 +81,7 @@ namespace InterfaceToMSP430Library.ServerCommandos
 
                 // The answer must span several lines. The first line names the board, and the
                 // later lines carry the topic-content pairs.
-                string[] mspMessages = receivedMessage.Split(_endOfLineChar);
+                string[] mspMessages = response.Split(_endOfLineChar);
 
                 string firstLine = mspMessages[0];
                 if (!firstLine.Contains(_toppicToContentDelimitter.ToString()))
@@ -206,7 +203,7 @@ namespace InterfaceToMSP430Library.ServerCommandos
 
                 // Closes any connection still open, so each port below is opened from a closed
                 // state.
-                h.CloseConnection();
+                messanger.CloseConnection();
 
                 foreach (ComPort comPort in foundPorts)
                 {
@@ -217,7 +214,7 @@ namespace InterfaceToMSP430Library.ServerCommandos
                         synchBlock.Reset();
                         _currentCOMPort = comPort;
                         CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.Debug, "Checking COM port " + _currentCOMPort.PortName);
-                        h.OpenConnection(comPort);
+                        messanger.OpenConnection(comPort);
 
                         // The unlock answer is only awaited, not checked. Identification follows
                         // whether or not the unlock succeeded.
@@ -239,7 +236,7 @@ namespace InterfaceToMSP430Library.ServerCommandos
                     {
                         // Each port is closed even after an error, so the next port can open its
                         // own connection.
-                        h.CloseConnection();
+                        messanger.CloseConnection();
                     }
                 }
 

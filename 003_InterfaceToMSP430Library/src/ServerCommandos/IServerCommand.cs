@@ -5,8 +5,7 @@ namespace InterfaceToMSP430Library.ServerCommandos
 {
     internal abstract class IServerCommand
     {
-        protected readonly SerialportCommunication h;
-        protected SerialportCommunication messanger => h;
+        protected readonly SerialportCommunication messanger;
         /// <summary>
         /// The event is static, so all commands share one signal. Commands must run one at a time,
         /// or one command's Set releases another's wait.
@@ -15,7 +14,7 @@ namespace InterfaceToMSP430Library.ServerCommandos
         public abstract void Execute();
         public IServerCommand(SerialportCommunication messanger)
         {
-            h = messanger;
+            this.messanger = messanger;
             CoreLibrary.Logger.SetLogManager("ServerCommando");
         }
     }

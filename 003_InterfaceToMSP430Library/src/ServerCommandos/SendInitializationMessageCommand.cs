@@ -10,7 +10,6 @@ namespace InterfaceToMSP430Library.ServerCommandos
     /// </summary>
     internal class SendInitializationMessageCommand : IServerCommand
     {
-        private SerialportCommunication _messanger;
         private MSPCommunicationHandler _handler;
         private ComPort _selectedCOMPort;
         private Action<bool, string, MSPDevice> handleInitializationFeedback;
@@ -26,7 +25,6 @@ namespace InterfaceToMSP430Library.ServerCommandos
 
         public SendInitializationMessageCommand(SerialportCommunication messanger, MSPCommunicationHandler handler, ComPort selectedCOMPort, Action<bool, string, MSPDevice> handleInitializationFeedback) : base(messanger)
         {
-            _messanger = messanger;
             _handler = handler;
             _selectedCOMPort = selectedCOMPort;
             this.handleInitializationFeedback = handleInitializationFeedback;
@@ -34,15 +32,15 @@ namespace InterfaceToMSP430Library.ServerCommandos
 
         public override void Execute()
         {
-            var x = _messanger.OpenConnection(_selectedCOMPort);
+            var status = messanger.OpenConnection(_selectedCOMPort);
 
             // A null result means the port was already open; false means opening failed.
-            if (x != null) {
-                if (x.Value) 
+            if (status != null) {
+                if (status.Value) 
                 { 
                     _handler.WriteMessageWithActiveRead(identificationMessage, Callback); 
                 }
-                else//If x == false and not null it failed to open and did not found open an open connection
+                else//If status == false and not null it failed to open and did not found open an open connection
                 { 
                     throw new ArgumentException("Failed to open COM port."); 
                 }
@@ -57,7 +55,7 @@ namespace InterfaceToMSP430Library.ServerCommandos
         {
             // The port is closed before parsing, so identification always releases it whatever the
             // result.
-            _messanger.CloseConnection();
+            messanger.CloseConnection();
             IdentifyMSP(response);
             // The device is null when the reply could not be identified; success only says a reply
             // came.
@@ -68,16 +66,14 @@ namespace InterfaceToMSP430Library.ServerCommandos
         {
             string mspIdentificationCriteria = "Board";
 
-            var board = response;
-
             CoreLibrary.Logger.LogMessage(CoreLibrary.logLevel.Debug, "Device response: " + response);
-            if (board != String.Empty && board != "")
+            if (response != String.Empty)
             {
-                if (board.Contains(_endOfLineChar.ToString()))
+                if (response.Contains(_endOfLineChar.ToString()))
                 {
                     // The first line must look like "Board: name"; spaces in the topic are removed
                     // before comparing.
-                    var mspAnswer = board.Split(_endOfLineChar);
+                    var mspAnswer = response.Split(_endOfLineChar);
 
                     var firstLine = mspAnswer[0];
 
