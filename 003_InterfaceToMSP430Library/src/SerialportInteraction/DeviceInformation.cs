@@ -64,9 +64,9 @@ namespace InterfaceToMSP430Library.SerialportInteraction
             path= @"\root\CIMV2";
             ConnectionInitialize();
 
-                        // Only devices without a Plug and Play error are listed, so faulty or
-                        // disabled ports are left out.
-                        ObjectQuery objectQuery = new ObjectQuery("SELECT * FROM Win32_PnPEntity WHERE ConfigManagerErrorCode = 0");
+            // Only devices without a Plug and Play error are listed, so faulty or disabled ports
+            // are left out.
+            ObjectQuery objectQuery = new ObjectQuery("SELECT * FROM Win32_PnPEntity WHERE ConfigManagerErrorCode = 0");
             ManagementObjectSearcher comPortSearcher = new ManagementObjectSearcher(connectionscope, objectQuery);
 
             using (comPortSearcher)
@@ -88,8 +88,7 @@ namespace InterfaceToMSP430Library.SerialportInteraction
                                 // Takes the text from the last "(COM" and strips the brackets,
                                 // e.g. "USB Serial Port (COM4)" gives "COM4".
                                 string portNum = caption.Substring(caption.LastIndexOf("(COM")).Replace("(", string.Empty).Replace(")", string.Empty); 
-                                string protName = caption;        // eg. USB Serial Port (COM4)
-                                ComPort universalPort = new ComPort(portNum, protName);
+                                ComPort universalPort = new ComPort(portNum, caption);
                                 ComPortInfo.Add(universalPort);
                             }
                         }

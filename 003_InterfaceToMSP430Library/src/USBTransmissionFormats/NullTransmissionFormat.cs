@@ -22,7 +22,7 @@ namespace InterfaceToMSP430Library.USBTransmissionFormats
             throw new NotSupportedException();
         }
 
-        public override void SetNext(USBTransmissionFormatChain c)
+        public override void SetNext(USBTransmissionFormatChain next)
         {
             throw new NotSupportedException();
         }

@@ -107,9 +107,9 @@ namespace InterfaceToMSP430Library.USBTransmissionFormats
             return new MMDExtendedTransmission(phyID, mmd, registerAddress, writevalue);
         }
 
-        public virtual void SetNext(USBTransmissionFormatChain c)
+        public virtual void SetNext(USBTransmissionFormatChain next)
         {
-            nextFormat = c;
+            nextFormat = next;
         }
     }
 }

@@ -6,7 +6,7 @@ namespace InterfaceToMSP430Library.USBTransmissionFormats
     /// </summary>
     public interface USBTransmissionFormatChain
     {
-        void SetNext(USBTransmissionFormatChain c);
+        void SetNext(USBTransmissionFormatChain next);
         USBTransmissionFormat Process(string possibleUSBTransmissionFormat);
     }
 }
