@@ -68,11 +68,11 @@ namespace PHYRegisterImageLibrary
         /// </summary>
         public static Bitfield CreateMacroBitfield(string strBitfieldNb)
         {
-            var mf = new Bitfield() { _bitfieldName = "macroBitfield", _strBitfieldNumber = strBitfieldNb };
-            mf.BitFieldNbConvert();
-            mf.ResetValue = "0";
-            mf.ReservedBit = 'n';
-            return mf;
+            var macroBitfield = new Bitfield() { _bitfieldName = "macroBitfield", _strBitfieldNumber = strBitfieldNb };
+            macroBitfield.BitFieldNbConvert();
+            macroBitfield.ResetValue = "0";
+            macroBitfield.ReservedBit = 'n';
+            return macroBitfield;
         }
 
         /// <summary>Checks if the bitfieldnumber is valid.
@@ -115,15 +115,13 @@ namespace PHYRegisterImageLibrary
                 }
                 else
                 {
-                    int[] bitfieldNbArray = new int[1];
-                    bitfieldNbArray[0] = int.Parse(_strBitfieldNumber);
-                    _lsb = _msb = bitfieldNbArray[0];
+                    _lsb = _msb = int.Parse(_strBitfieldNumber);
                     _bitAmount = 1;
                 }
 
                 // A 16-bit register has positions 0 to 15; "3-16" fails here. A negative msb from
                 // a range cannot get past this because msb is never below lsb.
-                if (_lsb < 0 || _lsb > 15 || _msb > 15 || _lsb < 0)
+                if (_lsb < 0 || _lsb > 15 || _msb > 15)
                 {
                     stringBuilder.Append("The lsb or msb position in strBitfieldNb is out of the range of a 16 bit register size.\n");
                     valid = false;

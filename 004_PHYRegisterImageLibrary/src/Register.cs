@@ -80,7 +80,7 @@ namespace PHYRegisterImageLibrary
             {
                 // Sorts the caller's list in place, highest msb first, so the order seen in
                 // Bitfields changes.
-                this.Bitfields.Sort(CompareBitfieldsRegardingTheirMSP);
+                this.Bitfields.Sort(CompareBitfieldsRegardingTheirMSB);
                 return true;
             }
             catch (Exception ex)
@@ -90,7 +90,7 @@ namespace PHYRegisterImageLibrary
             }
         }
 
-        private int CompareBitfieldsRegardingTheirMSP(Bitfield x, Bitfield y)
+        private int CompareBitfieldsRegardingTheirMSB(Bitfield x, Bitfield y)
         {
             return y.Msb - x.Msb;
         }
@@ -170,7 +170,7 @@ namespace PHYRegisterImageLibrary
         {
             foreach(var bitfield in _bitfields)
             {
-            if(bitfield.Msb >= bitfieldNb && bitfield.Lsb <= bitfieldNb)
+                if(bitfield.Msb >= bitfieldNb && bitfield.Lsb <= bitfieldNb)
                 {
                     return bitfield;
                 }
