@@ -66,7 +66,7 @@ namespace PHYRegisterImageLibrary
                         _invalidFormat += "Each macro needs one on- and one offmacro. The names " + onName + " and " + offName + " do not match.";
                     }
                 }
-                return _invalidFormat == "" ? true : false;
+                return _invalidFormat == "";
             }
             catch(Exception ex)
             {

@@ -79,7 +79,7 @@ namespace PHYRegisterImageLibrary
                 // Matches on both the register address and the MMD prefix. Null is returned when
                 // nothing matches, or when the registers have not been checked and so have no
                 // parsed addresses.
-                if ((HexValFormat)reg.RegisterFormat == (HexValFormat)searchedRegister && (HexValFormat)reg.MMDValueInHexValFormat == (HexValFormat)MMD)
+                if (reg.RegisterFormat == searchedRegister && reg.MMDValueInHexValFormat == MMD)
                 {
                     return reg;
                 }
@@ -168,16 +168,16 @@ namespace PHYRegisterImageLibrary
                 // Duplicate detection relies on parsed addresses, so it is skipped when an earlier
                 // check failed. Each duplicate pair is reported once, so an address used three
                 // times gives three messages.
-                if (valid == true)
+                if (valid)
                 {
                     for (int i = 0; i < _registers.Count; i++)
                     {
                         for (int j = i + 1; j < _registers.Count; j++)
                         {
-                            if (((HexValFormat)_registers[i].RegisterFormat == (HexValFormat)_registers[j].RegisterFormat) && ((HexValFormat)_registers[i].MMDValueInHexValFormat == (HexValFormat)_registers[j].MMDValueInHexValFormat))
+                            if (_registers[i].RegisterFormat == _registers[j].RegisterFormat && _registers[i].MMDValueInHexValFormat == _registers[j].MMDValueInHexValFormat)
                             {
                                 valid = false;
-                                invalidFormat += "The register address " + ((HexValFormat)_registers[i].RegisterFormat).HexVal.ToString() + " appears more then once in the list of register.\n";
+                                invalidFormat += "The register address " + _registers[i].RegisterFormat.HexVal + " appears more then once in the list of register.\n";
                             }
                         }
                     }
