@@ -11,11 +11,11 @@ namespace SerializableMSPCommandoLibrary
     public class RecipeFileHandler
     {
         private string _defaultPath;
-        private CoreLibrary.NumberFormats.DeciVal_2Bit _acticvePHYID;
+        private CoreLibrary.NumberFormats.DeciVal_2Bit _activePHYID;
 
         public RecipeFileHandler(string defaultPath, CoreLibrary.NumberFormats.DeciVal_2Bit phyID)
         {
-            _acticvePHYID = phyID;
+            _activePHYID = phyID;
             _defaultPath = defaultPath;
         }
 
@@ -90,7 +90,7 @@ namespace SerializableMSPCommandoLibrary
             {
                 // Each line is parsed against the PHY given at construction, not one stored in the
                 // file.
-                recipeCommands.Add(new RecipeFormatCommand(_acticvePHYID, item));
+                recipeCommands.Add(new RecipeFormatCommand(_activePHYID, item));
             }
             return recipeCommands;
         }

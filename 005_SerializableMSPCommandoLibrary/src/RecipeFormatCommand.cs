@@ -97,8 +97,6 @@ namespace SerializableMSPCommandoLibrary
             }
             else
             {
-                // No spaces can remain in this branch, so this replacement changes nothing.
-                displayCommand = displayCommand.Replace(" ", "");
                 HandleNonInternalFormat(displayCommand);
             }
             _commandWithoutPHYID = displayCommand;
@@ -155,7 +153,7 @@ namespace SerializableMSPCommandoLibrary
             {
                 HexVal_1Byte commandID = new HexVal_1Byte(commandComponents[0]);
                 HexVal_2Byte regAddr = new HexVal_2Byte(commandComponents[1]);
-                HexVal_2Byte? RegData = null;
+                HexVal_2Byte RegData = null;
                 if (commandComponents.Length == 3) { RegData = new HexVal_2Byte(commandComponents[2]); }
                 _command = new MMDExtendedTransmission(_phyID, commandID, regAddr, RegData);
             }
