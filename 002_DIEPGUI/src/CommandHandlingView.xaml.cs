@@ -136,19 +136,14 @@ namespace DIEP_GUI
         {
             // The MSP reports a timeout with the literal answer "Timeout", which has to be told
             // apart from a register value even when success is true.
-            bool everythingIsFine = (mspAnswer == "Timeout") ? false : true;
+            bool everythingIsFine = mspAnswer != "Timeout";
             if (success && everythingIsFine)
             {
-                double tmpOldScrollHeight = ScrollViewer.ScrollableHeight;
-                double tmpOldExtendedHeight = ScrollViewer.ExtentHeight;
-
                 //parse the string to a new register value
                 _currentRegisterValue = new HexVal_2Byte(mspAnswer);
                 TB_hexVal.Dispatcher.BeginInvoke(
                     new Action(() => { TB_hexVal.Text = _currentRegisterValue.HexVal; }));
                 ScrollViewer.Dispatcher.BeginInvoke(new Action(() => { ScrollViewer.UpdateLayout(); }));
-                double tmpCurrentHeight = ScrollViewer.ScrollableHeight;
-                double tmpCurrentExtendedHeight = ScrollViewer.ExtentHeight;
             }
 
             else
@@ -602,30 +597,30 @@ namespace DIEP_GUI
                         for (int i = 0; i < _currentlySelectedRegister.Bitfields.Count; i++)
                         {
                             bitfieldCounter++;
-                            Int32[] temp;
+                            Int32[] bitRange;
                             // A single-bit field is stored as a one-element array holding only its
                             // Msb. Multi-bit fields hold {Msb, Lsb}, and every consumer branches
                             // on the array length.
                             if (_currentlySelectedRegister.Bitfields[i].BitAmount > 1)
                             {
-                                temp = new int[2];
-                                temp[1] = _currentlySelectedRegister.Bitfields[i].Lsb;
+                                bitRange = new int[2];
+                                bitRange[1] = _currentlySelectedRegister.Bitfields[i].Lsb;
                             }
                             else
                             {
-                                temp = new int[1];
+                                bitRange = new int[1];
                             }
-                            temp[0] = _currentlySelectedRegister.Bitfields[i].Msb;
-                            int possitem = _currentlySelectedRegister.Bitfields[i].BitAmount;
+                            bitRange[0] = _currentlySelectedRegister.Bitfields[i].Msb;
+                            int bitAmount = _currentlySelectedRegister.Bitfields[i].BitAmount;
                             this.AddLabel(_currentlySelectedRegister.Bitfields[i].BitfieldName,
-                                1, temp[0], possitem, RegisterOverview_BitOverview);
+                                1, bitRange[0], bitAmount, RegisterOverview_BitOverview);
                             this.AddLabel(_currentlySelectedRegister.Bitfields[i].CustomerAccesstype, 2,
-                                temp[0], possitem, RegisterOverview_BitOverview);
-                            this.AddLabel(_currentlySelectedRegister.Bitfields[i].ResetValue, 3, temp[0],
-                                possitem, RegisterOverview_BitOverview);
+                                bitRange[0], bitAmount, RegisterOverview_BitOverview);
+                            this.AddLabel(_currentlySelectedRegister.Bitfields[i].ResetValue, 3, bitRange[0],
+                                bitAmount, RegisterOverview_BitOverview);
                             // The bitfield textbox allows exactly BitAmount characters and spans
                             // the same columns as its three label rows above it.
-                            this.AddTextBox(4, temp[0], possitem, possitem, temp, RegisterOverview_BitOverview);
+                            this.AddTextBox(4, bitRange[0], bitAmount, bitAmount, bitRange, RegisterOverview_BitOverview);
                         }
                         TBL_BitDescribtion.Text = _bitdescriptionDefault;
                         this.gridFilled = true;
@@ -688,8 +683,6 @@ namespace DIEP_GUI
                 // borders and textboxes that were added for the previous register.
                 RegisterOverview_BitOverview.Children.RemoveRange(childrenCount,
                     RegisterOverview_BitOverview.Children.Count - childrenCount);
-                RegisterOverview_BitOverview.Children.RemoveRange(childrenCount,
-                    RegisterOverview_BitOverview.Children.Count - childrenCount);
                 TBL_BitDescribtion.Text = "";
                 TB_hexVal.Text = "";
                 gridFilled = false;
@@ -705,10 +698,9 @@ namespace DIEP_GUI
             {
                 if (_currentlySelectedRegister != null)
                 {
-                    string[] tmp1 = ((Label)sender).Name.Split('_');
-                    string temp2 = tmp1[2];
                     // The bit number comes from the label name, for example LB_Bit_12 gives 12.
-                    Bitfield reg = _currentlySelectedRegister.GetBitfieldByNumber(Convert.ToInt32(temp2));
+                    string bitNumber = ((Label)sender).Name.Split('_')[2];
+                    Bitfield reg = _currentlySelectedRegister.GetBitfieldByNumber(Convert.ToInt32(bitNumber));
                     TBL_BitDescribtion.Text = reg.BitDescription +
                                         Environment.NewLine +
                                         "Bitfield enumeration:\n" +
@@ -784,10 +776,10 @@ namespace DIEP_GUI
         /* The MMD where the selected register should be read out from has changed*/
         private void MMDs_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            ComboBoxItem a = (ComboBoxItem)((ComboBox)sender).SelectedItem;
+            ComboBoxItem selectedItem = (ComboBoxItem)((ComboBox)sender).SelectedItem;
             try
             {
-                _currentlySelectedMMD = new HexVal_1Byte((string)a.Content);
+                _currentlySelectedMMD = new HexVal_1Byte((string)selectedItem.Content);
                 //only check if register adress is valid if its 4 digits long.
                 if (TB_RegNumber.Text.Length == 4)
                 {
@@ -810,25 +802,25 @@ namespace DIEP_GUI
                         for (int i = 0; i < _currentlySelectedRegister.Bitfields.Count; i++)
                         {
                             bitfieldCounter++;
-                            Int32[] temp;
+                            Int32[] bitRange;
                             if (_currentlySelectedRegister.Bitfields[i].BitAmount > 1)
                             {
-                                temp = new int[2];
-                                temp[1] = _currentlySelectedRegister.Bitfields[i].Lsb;
+                                bitRange = new int[2];
+                                bitRange[1] = _currentlySelectedRegister.Bitfields[i].Lsb;
                             }
                             else
                             {
-                                temp = new int[1];
+                                bitRange = new int[1];
                             }
-                            temp[0] = _currentlySelectedRegister.Bitfields[i].Msb;
-                            int possitem = _currentlySelectedRegister.Bitfields[i].BitAmount;
+                            bitRange[0] = _currentlySelectedRegister.Bitfields[i].Msb;
+                            int bitAmount = _currentlySelectedRegister.Bitfields[i].BitAmount;
                             this.AddLabel(_currentlySelectedRegister.Bitfields[i].BitfieldName,
-                                1, temp[0], possitem, RegisterOverview_BitOverview);
+                                1, bitRange[0], bitAmount, RegisterOverview_BitOverview);
                             this.AddLabel(_currentlySelectedRegister.Bitfields[i].CustomerAccesstype,
-                                2, temp[0], possitem, RegisterOverview_BitOverview);
+                                2, bitRange[0], bitAmount, RegisterOverview_BitOverview);
                             this.AddLabel(_currentlySelectedRegister.Bitfields[i].ResetValue,
-                                3, temp[0], possitem, RegisterOverview_BitOverview);
-                            this.AddTextBox(4, temp[0], possitem, possitem, temp, RegisterOverview_BitOverview);
+                                3, bitRange[0], bitAmount, RegisterOverview_BitOverview);
+                            this.AddTextBox(4, bitRange[0], bitAmount, bitAmount, bitRange, RegisterOverview_BitOverview);
                         }
                         this.gridFilled = true;
                         USBTransmissionFormats.USBTransmissionFormat readcommandtosent =
