@@ -314,7 +314,7 @@ namespace DIEP_GUI
                         Label recipeLabel = new Label();
                         // Shows only the file name: the path is split on backslashes and the last
                         // part kept, e.g. "C:\r\init.txt" shows "init.txt".
-                        recipeLabel.Content = recipe.Split('\\', '\\').Last();
+                        recipeLabel.Content = recipe.Split('\\').Last();
                         LBox_InitializeRecipes.Items.Add(recipeLabel);
                     }
             }
@@ -565,15 +565,15 @@ namespace DIEP_GUI
         {
             try
             {
-                OpenFileDialog opN = new OpenFileDialog();
-                opN.Filter = "Text files (*.txt)|*.txt";
-                opN.InitialDirectory = MainWindowViewModel._recipeDirectoryPath;
-                if (opN.ShowDialog() == true)
+                OpenFileDialog openFileDialog = new OpenFileDialog();
+                openFileDialog.Filter = "Text files (*.txt)|*.txt";
+                openFileDialog.InitialDirectory = MainWindowViewModel._recipeDirectoryPath;
+                if (openFileDialog.ShowDialog() == true)
                 {
-                    string recipePath = opN.FileName;
+                    string recipePath = openFileDialog.FileName;
 
                     Label recipeLabel = new Label();
-                    recipeLabel.Content = recipePath.Split('\\', '\\').Last();
+                    recipeLabel.Content = recipePath.Split('\\').Last();
                     // Duplicates are detected by file name only, so two different folders holding
                     // files of the same name count as the same recipe and the second is rejected
                     // with an ArgumentException.

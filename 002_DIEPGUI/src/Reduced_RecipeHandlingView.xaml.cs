@@ -284,13 +284,13 @@ namespace DIEP_GUI
                 GetAllInitializeRecipes();
                 if (_initialRecipes.Count > 0)
                 {
-                    foreach (string r in _initialRecipes)
+                    foreach (string recipe in _initialRecipes)
                     {
                         Label newLabel = new Label();
                         // Only the text after the last backslash is shown. For example,
                         // "C:\r\init.txt" is listed as "init.txt". The full path stays in the
                         // settings list, and list positions match settings positions one to one.
-                        newLabel.Content = r.Split(new char[] { '\\', '\\' }).Last();
+                        newLabel.Content = recipe.Split('\\').Last();
                         LBox_InitializeRecipes.Items.Add(newLabel);
                     }
                 }
@@ -596,7 +596,7 @@ namespace DIEP_GUI
                 {
                     string filename = dlg.FileName;
                     Label newLabel = new Label();
-                    newLabel.Content = filename.Split(new char[] { '\\', '\\' }).Last();
+                    newLabel.Content = filename.Split('\\').Last();
 
                     // Duplicates are checked by displayed file name only. Two different folders
                     // holding files with the same name count as the same recipe.

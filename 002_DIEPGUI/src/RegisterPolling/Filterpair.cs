@@ -4,9 +4,9 @@ namespace DIEP_GUI.RegisterPolling {
     /// enforced.
     /// </summary>
     public class Filterpair {
-        public Filterpair(int v1, int v2) {
-            this.MSB = v1;
-            this.LSB = v2;
+        public Filterpair(int msb, int lsb) {
+            this.MSB = msb;
+            this.LSB = lsb;
         }
 
         public int MSB { get; set; }
