@@ -61,30 +61,30 @@ namespace DIEP_GUI
             }
 
             //Databits
-            foreach (var x in USBSettings.GetPossibleDataBitLength())
+            foreach (var item in USBSettings.GetPossibleDataBitLength())
             {
                 MenuItem menuItem = new MenuItem
                 {
-                    Header = x.ToString()
+                    Header = item.ToString()
                 };
                 menuItem.Click += new RoutedEventHandler(MI_USBSettingsChanged_Click);
 
-                if (x == _controlbarVM._currentUSBSettings.DataBits)
+                if (item == _controlbarVM._currentUSBSettings.DataBits)
                 {
                     menuItem.IsChecked = true;
                 }
                 MI_Databits.Items.Add(menuItem);
             }
 
-            foreach (var x in USBSettings.GetPossibleHandshakes())
+            foreach (var item in USBSettings.GetPossibleHandshakes())
             {
                 MenuItem menuItem = new MenuItem
                 {
-                    Header = x.ToString()
+                    Header = item.ToString()
                 };
                 menuItem.Click += new RoutedEventHandler(MI_USBSettingsChanged_Click);
 
-                if (x == _controlbarVM._currentUSBSettings.Handshake)
+                if (item == _controlbarVM._currentUSBSettings.Handshake)
                 {
                     menuItem.IsChecked = true;
                 }
@@ -92,14 +92,14 @@ namespace DIEP_GUI
             }
 
             //Parity
-            foreach (var x in USBSettings.GetPossibleParity())
+            foreach (var item in USBSettings.GetPossibleParity())
             {
                 MenuItem menuItem = new MenuItem
                 {
-                    Header = x.ToString()
+                    Header = item.ToString()
                 };
                 menuItem.Click += new RoutedEventHandler(MI_USBSettingsChanged_Click);
-                if (x == _controlbarVM._currentUSBSettings.Parity)
+                if (item == _controlbarVM._currentUSBSettings.Parity)
                 {
                     menuItem.IsChecked = true;
                 }
@@ -107,14 +107,14 @@ namespace DIEP_GUI
             }
 
             //StopBits
-            foreach (var x in USBSettings.GetPossibleStopBits())
+            foreach (var item in USBSettings.GetPossibleStopBits())
             {
                 MenuItem menuItem = new MenuItem
                 {
-                    Header = x.ToString()
+                    Header = item.ToString()
                 };
                 menuItem.Click += new RoutedEventHandler(MI_USBSettingsChanged_Click);
-                if (x == _controlbarVM._currentUSBSettings.StopBits)
+                if (item == _controlbarVM._currentUSBSettings.StopBits)
                 {
                     menuItem.IsChecked = true;
                 }
@@ -128,16 +128,16 @@ namespace DIEP_GUI
             }
 
             //Timeout
-            foreach (var x in GUIConfig.GetPossibleTimeouts())
+            foreach (var item in GUIConfig.GetPossibleTimeouts())
             {
                 MenuItem menuItem = new MenuItem
                 {
-                    Header = x.ToString()
+                    Header = item.ToString()
                 };
                 menuItem.Click += new RoutedEventHandler(MI_USBSettingsChanged_Click);
-                // Timeout and polling rate come from _currentCUIConfig, which this view never
+                // Timeout and polling rate come from _currentGUIConfig, which this view never
                 // assigns; it must be set by the view model before the constructor runs.
-                if (x == _controlbarVM._currentCUIConfig.Timeout)
+                if (item == _controlbarVM._currentGUIConfig.Timeout)
                 {
                     menuItem.IsChecked = true;
                 }
@@ -145,14 +145,14 @@ namespace DIEP_GUI
             }
 
             //Abfragefequenz
-            foreach (var x in GUIConfig.GetPossibleRoutinePollingFrequ())
+            foreach (var item in GUIConfig.GetPossibleRoutinePollingFrequ())
             {
                 MenuItem menuItem = new MenuItem
                 {
-                    Header = x.ToString()
+                    Header = item.ToString()
                 };
                 menuItem.Click += new RoutedEventHandler(MI_USBSettingsChanged_Click);
-                if (x == _controlbarVM._currentCUIConfig.RoutineIntervall)
+                if (item == _controlbarVM._currentGUIConfig.RoutineIntervall)
                 {
                     menuItem.IsChecked = true;
                 }
@@ -189,12 +189,12 @@ namespace DIEP_GUI
                             {
                             // Int32.Parse throws on non-numeric headers. The catch below logs this
                             // and lights the error LED.
-                            _controlbarVM._currentCUIConfig.Timeout = Int32.Parse((string)menuItem.Header);
+                            _controlbarVM._currentGUIConfig.Timeout = Int32.Parse((string)menuItem.Header);
                             }
 
                             else if ((string)OptionMenu.Header == _controlbarVM.HeaderRoutinePollFrequ)
                             {
-                            _controlbarVM._currentCUIConfig.RoutineIntervall = Int32.Parse((string)menuItem.Header);
+                            _controlbarVM._currentGUIConfig.RoutineIntervall = Int32.Parse((string)menuItem.Header);
                             }
 
                             else if ((string)OptionMenu.Header == _controlbarVM.HeaderDatabits)
@@ -212,8 +212,7 @@ namespace DIEP_GUI
                                 string handshake = (string)menuItem.Header;
                                 // Enum.Parse needs the exact enum member name, which ToString
                                 // produced when the menu was built.
-                                Handshake hs = (Handshake)Enum.Parse(typeof(Handshake), handshake);
-                            _controlbarVM._currentUSBSettings.Handshake = hs;
+                            _controlbarVM._currentUSBSettings.Handshake = (Handshake)Enum.Parse(typeof(Handshake), handshake);
                             }
 
                             else if ((string)OptionMenu.Header == _controlbarVM.HeaderDiscardNull)
@@ -231,20 +230,18 @@ namespace DIEP_GUI
                             else if ((string)OptionMenu.Header == _controlbarVM.HeaderParity)
                             {
                                 string parity = (string)menuItem.Header;
-                                Parity p = (Parity)Enum.Parse(typeof(Parity), parity);
-                            _controlbarVM._currentUSBSettings.Parity = p;
+                            _controlbarVM._currentUSBSettings.Parity = (Parity)Enum.Parse(typeof(Parity), parity);
                             }
 
                             else if ((string)OptionMenu.Header == _controlbarVM.HeaderStopBits)
                             {
                                 string stopBits = (string)menuItem.Header;
-                                StopBits s = (StopBits)Enum.Parse(typeof(StopBits), stopBits);
-                            _controlbarVM._currentUSBSettings.StopBits = s;
+                            _controlbarVM._currentUSBSettings.StopBits = (StopBits)Enum.Parse(typeof(StopBits), stopBits);
                             }
                         }
 
                     //save changed USBsettings
-                    _controlbarVM._currentCUIConfig.SaveConfig();
+                    _controlbarVM._currentGUIConfig.SaveConfig();
                     HandOnUSBSettings();
 
                     }
@@ -269,7 +266,7 @@ namespace DIEP_GUI
     {
         try
         {
-            _controlbarVM._currentCUIConfig.SetToDefault();
+            _controlbarVM._currentGUIConfig.SetToDefault();
 
             MenuItem menuItem = (MenuItem)sender;//Restore to Default
             MenuItem settingsMenu = (MenuItem)menuItem.Parent;//Settings
@@ -279,7 +276,7 @@ namespace DIEP_GUI
                     {
                     foreach (MenuItem settingItem in item.Items)
                     {
-                        if ((string)settingItem.Header == _controlbarVM._currentCUIConfig.Timeout.ToString())
+                        if ((string)settingItem.Header == _controlbarVM._currentGUIConfig.Timeout.ToString())
                         {
                             settingItem.IsChecked = true;
                         }
@@ -293,7 +290,7 @@ namespace DIEP_GUI
                 {
                     foreach (MenuItem settingItem in item.Items)
                     {
-                        if ((string)settingItem.Header == _controlbarVM._currentCUIConfig.RoutineIntervall.ToString())
+                        if ((string)settingItem.Header == _controlbarVM._currentGUIConfig.RoutineIntervall.ToString())
                         {
                             settingItem.IsChecked = true;
                         }

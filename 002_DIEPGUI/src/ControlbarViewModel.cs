@@ -370,7 +370,7 @@ namespace DIEP_GUI
 
         //variables
         public USBSettings _currentUSBSettings = USBSettings.GetInstance();
-        public GUIConfig _currentCUIConfig = GUIConfig.GetInstance();
+        public GUIConfig _currentGUIConfig = GUIConfig.GetInstance();
 
         private string _headerBoudrate = "Baudrate";
         private string _headerHandshake = "Handshake";
