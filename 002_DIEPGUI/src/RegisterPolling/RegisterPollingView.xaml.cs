@@ -110,9 +110,9 @@ namespace DIEP_GUI.RegisterPolling
                 registerOneChart.IsSelectionEnabled = true;
             }
 
-            LinearAxis horizontalAxis1 = new LinearAxis() { Orientation = AxisOrientation.X, Title = _xAxisTitle, Interval = 1 };
-            registerOneChart.IndependentAxis = horizontalAxis1;
-            _xAxis[row] = horizontalAxis1;
+            LinearAxis horizontalAxis = new LinearAxis() { Orientation = AxisOrientation.X, Title = _xAxisTitle, Interval = 1 };
+            registerOneChart.IndependentAxis = horizontalAxis;
+            _xAxis[row] = horizontalAxis;
 
             _yAxis[row] = new LinearAxis()
             {
@@ -310,10 +310,10 @@ namespace DIEP_GUI.RegisterPolling
                 string textboxName = changedTextBox.Name.Split('_')[0];
                 int polltargetNumber = Int32.Parse(changedTextBox.Name.Split('_')[1]);
 
-                string newMSB = changedTextBox.Text;
+                string newValue = changedTextBox.Text;
 
                 string newLabelContent;
-                if (_regPollVM.NewAddressEntry(polltargetNumber, textboxName, newMSB, out newLabelContent))
+                if (_regPollVM.NewAddressEntry(polltargetNumber, textboxName, newValue, out newLabelContent))
                 {
                     _existLEDs[polltargetNumber].Fill = new SolidColorBrush(Colors.Green);
                 }
@@ -337,19 +337,19 @@ namespace DIEP_GUI.RegisterPolling
             {
                 TextBox tb = (TextBox)sender;
                 string name = tb.Name;
-                int tmp;
+                int filterValue;
                 bool isInt = true;
                 if (tb.Text == "")
                 {
-                    tmp = 0;
+                    filterValue = 0;
                 }
                 else
                 {
-                    isInt = Int32.TryParse(tb.Text, out tmp);
+                    isInt = Int32.TryParse(tb.Text, out filterValue);
 
                     if (!isInt)
                     {
-                        tmp = 0;
+                        filterValue = 0;
                     }
                 }
 
@@ -361,11 +361,11 @@ namespace DIEP_GUI.RegisterPolling
 
                 if (filterIdent == "msb")
                 {
-                    _bitfieldFilter[i].MSB = tmp;
+                    _bitfieldFilter[i].MSB = filterValue;
                 }
                 else
                 {
-                    _bitfieldFilter[i].LSB = tmp;
+                    _bitfieldFilter[i].LSB = filterValue;
                 }
 
 
@@ -398,7 +398,7 @@ namespace DIEP_GUI.RegisterPolling
                 {
                     // maxVal is the largest value the filtered bits can hold, 2^bitSize - 1; with
                     // bits 3 to 0 selected, bitSize is 4 and the y axis tops out at 15.
-                    maxVal = (int)Math.Pow(Convert.ToDouble(2), Convert.ToDouble(bitSize)) - 1;
+                    maxVal = (int)Math.Pow(2, bitSize) - 1;
                     // The view model is only told about the new filter when it is valid, so an
                     // invalid MSB/LSB pair never reaches the displayed values.
                     _regPollVM.UpdateDisplayingFilter(i);
@@ -409,7 +409,7 @@ namespace DIEP_GUI.RegisterPolling
                 // Chart height grows with the number of selected bits, 100 pixels per bit, so a
                 // 4-bit field gives 400. On an invalid filter bitSize is 0, giving a zero-height
                 // chart.
-                _charts[i].Height = _maxPollFrequency * (bitSize);
+                _charts[i].Height = 100 * bitSize;
             }
             catch (Exception ex)
             {
@@ -441,15 +441,15 @@ namespace DIEP_GUI.RegisterPolling
 
         private void Tb_PollFreqTextChanged(object sender, TextChangedEventArgs e)
         {
-            int tmp;
+            int stepWidth;
 
             // Only whole numbers from 1 up to 100 are taken as the step width; anything else sets
             // TimeStepwidth to 0 and shows an error.
-            if (int.TryParse(((TextBox)sender).Text, out tmp))
+            if (int.TryParse(((TextBox)sender).Text, out stepWidth))
             {
-                if (tmp > 0 && tmp <= _maxPollFrequency)
+                if (stepWidth > 0 && stepWidth <= _maxPollFrequency)
                 {
-                    _regPollVM.TimeStepwidth = tmp;
+                    _regPollVM.TimeStepwidth = stepWidth;
                     Lb_ErrorPollFreq.Content = "";
                     
                     //adjust the update frequency of all charts
@@ -457,7 +457,7 @@ namespace DIEP_GUI.RegisterPolling
                     {
                         // The x-axis tick interval follows the step width, so with a width of 10
                         // the ticks fall every 10 time units.
-                        _xAxis[i].Interval = Convert.ToDouble(tmp);
+                        _xAxis[i].Interval = stepWidth;
                     }
                 }
                 else
@@ -483,13 +483,13 @@ namespace DIEP_GUI.RegisterPolling
             bool possibleToStart = true;
             // Starting a new measurement drops the previous results, so the user is offered a save
             // first. If the save dialog is cancelled, the start is skipped.
-            if (_regPollVM.UnsafedChanges)
+            if (_regPollVM.UnsavedChanges)
             {
                 if (MessageBox.Show("The last measurements are not saved yet and will be lost when a new is started. Do you want to save the measurement?", "Unsafed changes in current recipe", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                 {
-                    // SafeMeasurement returns false when the dialog is dismissed, and this blocks
+                    // SaveMeasurement returns false when the dialog is dismissed, and this blocks
                     // the start.
-                    possibleToStart = SafeMeasurement();
+                    possibleToStart = SaveMeasurement();
                 }
                 else
                 {
@@ -506,10 +506,10 @@ namespace DIEP_GUI.RegisterPolling
 
         private void Btn_SaveToFile_Click(object sender, RoutedEventArgs e)
         {
-            SafeMeasurement();
+            SaveMeasurement();
         }
 
-        private bool SafeMeasurement()
+        private bool SaveMeasurement()
         {
             Microsoft.Win32.SaveFileDialog saveFileDialog = new Microsoft.Win32.SaveFileDialog();
             saveFileDialog.Filter = "Text files (*.txt)|*.txt";
@@ -527,7 +527,7 @@ namespace DIEP_GUI.RegisterPolling
         {
             try
             {
-                _regPollVM.LoadSript();
+                _regPollVM.LoadScript();
             }
             catch (Exception ex)
             {

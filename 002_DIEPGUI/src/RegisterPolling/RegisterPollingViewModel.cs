@@ -49,7 +49,7 @@ namespace DIEP_GUI.RegisterPolling
         public ObservableCollection<KeyValuePair<int, int>>[] DisplayedMeasurements { get; private set; }
         public string[] DisplayPureValue { get; private set; }
         public int TimeStepwidth { get; set; }
-        public bool UnsafedChanges { get; private set; }
+        public bool UnsavedChanges { get; private set; }
 
         public bool EnableSlider
         {
@@ -162,7 +162,7 @@ namespace DIEP_GUI.RegisterPolling
                     }
                     for (int i = 0; i < values.Length; i++)
                         _measurements[_polledRows[i]].Add(Convert.ToInt32(values[i], 16));
-                    UnsafedChanges = true;
+                    UnsavedChanges = true;
                 }
             }
             MainWindowViewModel._mainthread.BeginInvoke(new Action(() =>
@@ -224,14 +224,14 @@ namespace DIEP_GUI.RegisterPolling
                 }
             }
             File.WriteAllLines(path, lines);
-            UnsafedChanges = false;
+            UnsavedChanges = false;
         }
 
         /// <summary>
         /// Loads a recipe through its dialog; its commands' transmission messages are sent as write
         /// commands with the next polling request.
         /// </summary>
-        public void LoadSript()
+        public void LoadScript()
         {
             Recipe script = new Recipe(MainWindowViewModel._recipeDirectoryPath, ApplicationMenuViewModel.SelectedPHY.PhyIDInNumberFormat);
             script.LoadRecipe();
