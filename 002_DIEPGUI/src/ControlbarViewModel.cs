@@ -45,9 +45,9 @@ namespace DIEP_GUI
             // current one.
             _communicationServer.InvokeCloseDeviceConnection();
 
-            var ManualConnectView = new ManualConnectionView();
-            ManualConnectView.manualConnectionVM.InvokeChangeToExecutionOverview += ChangeToApplicationMenu;
-            ActiveView = ManualConnectView;
+            var manualConnectView = new ManualConnectionView();
+            manualConnectView.manualConnectionVM.InvokeChangeToExecutionOverview += ChangeToApplicationMenu;
+            ActiveView = manualConnectView;
         }
 
         /// <summary>
@@ -157,9 +157,7 @@ namespace DIEP_GUI
         private void ChangeToApplicationMenu(string PhyNb, MSPDevice chosenMSPDev)
         {
             int numChosenPhy;
-            // This local hides the field of the same name. The field is set only by the other
-            // overload.
-            PHY _activePHY = null;
+            PHY chosenPHY = null;
 
             if (PhyNb.Contains("_"))
             {
@@ -176,11 +174,11 @@ namespace DIEP_GUI
                 // There is no break, so if several PHYs share the ID, the last one is used.
                 if (phy.PhyID == numChosenPhy)
                 {
-                    _activePHY = phy;
+                    chosenPHY = phy;
                     Logger.LogMessage(logLevel.Info, $"Chosen PHY device number: {numChosenPhy}");
                 }
             }
-            ChangeToApplicationMenu(chosenMSPDev, _activePHY);
+            ChangeToApplicationMenu(chosenMSPDev, chosenPHY);
         }
 
         private void ChangeToApplicationMenu(MSPDevice chosenMSPDev, PHY chosenPHY)

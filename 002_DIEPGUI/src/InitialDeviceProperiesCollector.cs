@@ -136,12 +136,12 @@ namespace DIEP_GUI
                 string[] pathItem = file.Split('\\');
                 try
                 {
-                    GlobalScript temp = GlobalScript.LoadGlobalScript(file, pathItem[pathItem.Count() - 1]);
+                    GlobalScript globalScript = GlobalScript.LoadGlobalScript(file, pathItem[pathItem.Count() - 1]);
                     // A script belongs to the PHY when the part of its DataType before the first
                     // underscore equals the PHY type, e.g. "X_1" for type "X".
-                    if (temp.DataType.Split('_')[0] == phy.PhyType)
+                    if (globalScript.DataType.Split('_')[0] == phy.PhyType)
                     {
-                        phy.AllGlobalScripts.Add(temp);
+                        phy.AllGlobalScripts.Add(globalScript);
                     }
                 }
                 catch (Exception e)

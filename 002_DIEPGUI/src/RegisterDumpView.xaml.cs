@@ -102,17 +102,9 @@ namespace DIEP_GUI
          */
         private void Btn_CompleteRegisterDump_Click(object sender, RoutedEventArgs e)
         {
-            // These heights are read but never used.
-            double scrollableHeight = ScrollViewer.ScrollableHeight;
-            double extendHeight = ScrollViewer.ExtentHeight;
-
             RegisterDumpVM.ExecuteCompleteRegisterDump();
 
             ScrollViewer.UpdateLayout();
-
-            scrollableHeight = ScrollViewer.ScrollableHeight;
-            extendHeight = ScrollViewer.ExtentHeight;
-
         }
 
         /**

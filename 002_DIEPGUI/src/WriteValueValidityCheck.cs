@@ -68,7 +68,7 @@ namespace DIEP_GUI
             BinVal_2Byte binCurrentValue = hexCurrentValue.ToBin();
             BinVal_2Byte binPlannedValue = this._plannedWriteValue;
             int startBit;
-            int stopBit;
+            int bitCount;
             string targetbits;
             List<int> readonlyBitIdx = new List<int>();
             bool result = true;
@@ -84,11 +84,11 @@ namespace DIEP_GUI
                     // Converts MSB numbering (bit 15 leftmost) into a string index, e.g. Msb 12
                     // gives index 3; with BitAmount 4 the field covers indices 3 to 6.
                     startBit = 15 - this._targetRegister.Bitfields[bitfieldIdx].Msb;
-                    stopBit = this._targetRegister.Bitfields[bitfieldIdx].BitAmount;
+                    bitCount = this._targetRegister.Bitfields[bitfieldIdx].BitAmount;
 
                     // Check, if readonly bit was changed by the write-value
-                    targetbits = binPlannedValue.BinVal.Substring(startBit, stopBit);
-                    if (binCurrentValue.BinVal.Substring(startBit, stopBit) != targetbits)
+                    targetbits = binPlannedValue.BinVal.Substring(startBit, bitCount);
+                    if (binCurrentValue.BinVal.Substring(startBit, bitCount) != targetbits)
                     {
                         readonlyBitIdx.Add(bitfieldIdx);
                         result = false;

@@ -130,10 +130,10 @@ namespace DIEP_GUI.ApplicationMenu
                 // The active register image is written to test.xml each time the full menu is
                 // built. The path is plain concatenation, so the configuration path must end with
                 // a directory separator.
-                XMLSerialize xmSerialize = new XMLSerialize();
+                XMLSerialize xmlSerialize = new XMLSerialize();
                 string xmlFilePath = MainWindowViewModel._configurationFilePath + "test.xml";
-                xmSerialize.SetPath(xmlFilePath);
-                xmSerialize.SaveObjectgraph<PHYRegisterImage>(_activePRI);
+                xmlSerialize.SetPath(xmlFilePath);
+                xmlSerialize.SaveObjectgraph<PHYRegisterImage>(_activePRI);
 
                 // If there is no global script or no macro list, no macro tabs are added.
                 if (!(_activeGlobalScript is null) && !(_activeGlobalScript.MacroScripts is null))
@@ -252,7 +252,7 @@ namespace DIEP_GUI.ApplicationMenu
         /// Passes the macro result to the success or failure action, where that one is set. If
         /// neither action is set, only a warning is logged.
         /// </summary>
-        private void ShowSuccess(bool success, List<string> arg2)
+        private void ShowSuccess(bool success, List<string> answers)
         {
             if (!(MacroExecutionSucceded is null) || !(MacroExecutionFailed is null))
             {
