@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.DataVisualization.Charting;
 using System.Windows.Media;
 using InterfaceToMSP430Library;
 using InterfaceToMSP430Library.PhysicalDevices;
